@@ -1,0 +1,10 @@
+namespace MilaDor
+{
+    /// <summary>
+    /// Implemented by pages that handle the back action themselves.
+    /// </summary>
+    public interface IBackButtonHandler
+    {
+        void Back();
+    }
+}

@@ -1,0 +1,312 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using Rg.Plugins.Popup.Pages;
+
+using MilaDor.Models;
+using MilaDor.Services;
+
+using static MilaDor.Services.PremiumAccess;
+using System.Runtime.CompilerServices;
+
+namespace MilaDor.Views {
+    public partial class BuyExamPopup : PopupPage {
+
+        static List<IAPService.ProductInfo> _cachedProductInfo = new List<IAPService.ProductInfo>();
+
+        static async Task<List<IAPService.ProductInfo>> GetProductInfos(bool isShowOfflinePopup) {
+            // Returns null when offline, so a failed warm-up leaves the cache null and the next
+            // call goes to the store again.
+            if(!OfflinePopup.CheckInternet(isShowOfflinePopup))
+                return null;
+
+            // A non-empty cache is reused for the rest of the process; an empty list counts as a
+            // miss and triggers a new store query.
+            if(_cachedProductInfo != null && _cachedProductInfo.Count > 0)
+                return _cachedProductInfo;
+
+            // UWP gets an empty list without querying the store, which FillPrices treats as "no
+            // in-app purchases found".
+            if(Device.RuntimePlatform == Device.UWP)
+                return new List<IAPService.ProductInfo>();
+
+            _cachedProductInfo = await IAPService.GetProductInfo();
+            return _cachedProductInfo;
+        }
+
+        /// <summary>
+        /// Warm-up without the offline popup; errors are only logged so startup is never
+        /// interrupted.
+        /// </summary>
+        public static async Task InitPricesCache() {
+            try {
+                _cachedProductInfo = await GetProductInfos(false);
+            } catch(Exception exc) {
+                Logger.Error("Unable to load products info and prices", exc);
+            }
+        }
+
+        public static async Task HideAsync() {
+            try {
+                // Cleared first so a later ShowAsync works even if popping fails or nothing is on
+                // the stack.
+                _activePopup = null;
+                if(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0)
+                    return;
+
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(true);
+            } catch {
+
+            }
+        }
+
+        public static async Task ShowAsync(PremiumFeature premiumFeature, bool allExamsOnly = false, bool gotoMainOnSuccess = false) {
+            try {
+                // Only one purchase popup can be open at a time; a second call while one is shown
+                // does nothing.
+                if(_activePopup != null)
+                    return;
+
+                if(!OfflinePopup.CheckInternet(true))
+                    return;
+
+                var popup = new BuyExamPopup();
+                popup.ViewModel.FeatureString = FeatureToString(premiumFeature);
+                popup.ViewModel.IsPlansTabsVisible = !allExamsOnly;
+                popup._isAllExamsOnly = allExamsOnly;
+                popup.ViewModel.ActiveExamName = StorageUsers.ActiveExamStr;
+                popup.ViewModel.IsAllExamsTabActive = allExamsOnly;
+                popup._gotoMainOnSuccess = gotoMainOnSuccess;
+
+                // Set before pushing so a call made during the push is already rejected by the
+                // check above.
+                _activePopup = popup;
+
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(_activePopup);
+                // Prices are loaded after the popup is pushed, so it appears at once with a busy
+                // state while the store answers.
+                await _activePopup.FillPrices();
+                // Runs after FillPrices so the all-exams product and its price are already chosen;
+                // if loading failed, _allExamsProduct is null and this throws into the catch
+                // below.
+                popup.SetActiveTab(true);
+                popup = null;
+            } catch(Exception exc) {
+                App.Error("Unable to open popup - " + exc.Message);
+            }
+        }
+
+        async Task FillPrices() {
+            try {
+                ViewModel.IsBusy = true;
+
+                var productInfo = await GetProductInfos(true);
+                if(productInfo == null || productInfo.Count == 0)
+                    throw new ArgumentException("Could not connect to app store or no in-app purchases found");
+
+                var discountProduct = Discounts.GetDiscountProduct();
+                var anyMaxSubstr = Discounts.GetDiscountMaxPriceProduct();
+
+                // One-exam and all-exams purchases both start out selected as the all-exams
+                // product; the one-exam product is only looked up below when tabs are shown.
+                _selectedProduct = _allExamsProduct = GetInAppPurchaseByExamAndCountry(productInfo, discountProduct);
+                _maxPriceProduct = productInfo.FirstOrDefault(p => p.ProductId.Contains(anyMaxSubstr));
+                ViewModel.Price = _selectedProduct?.LocalizedPrice ?? "No connection with store";
+
+                if(_isAllExamsOnly)
+                    return;
+
+                var productName = StorageUsers.ActiveExamStr.Replace("-", "").ToLower();
+                // The clfc02 exam is sold under the clfc01 product, so both share one purchase.
+                if(productName == "clfc02")
+                    productName = "clfc01";
+
+                // When the popup is all-exams only, this is never reached and _oneExamProduct
+                // stays unset, which is fine because the tabs are hidden then.
+                _oneExamProduct = GetInAppPurchaseByExamAndCountry(productInfo, productName);
+            }
+            catch(ArgumentException exc) {
+                await App.ErrorAsync(exc.Message, "Oops!", "OK", exc);
+            }
+            catch(Exception exc) {
+                await App.ErrorAsync(
+                    $"Unable to find correct In-App purchase. Try again later.", "Oops!", "OK", exc
+                );
+            }
+            finally { ViewModel.IsBusy = false; }
+        }
+
+        void ScrollToBottom() {
+            Device.BeginInvokeOnMainThread(async () => {
+                try {
+                    if(Device.RuntimePlatform == Device.Android) {
+                        // Android scrolls by the panel's height; other platforms wait briefly and
+                        // then scroll to the panel's end.
+                        await _rootScroll.ScrollToAsync(0d, _rootPanel.Height, true);
+                        return;
+                    }
+
+                    await Task.Delay(10);
+                    await _rootScroll.ScrollToAsync(_rootPanel, ScrollToPosition.End, true);
+                } catch {
+
+                }
+            });
+        }
+
+        void InitDiscountView(bool allExams) {
+            var isShowDiscount = allExams && Discounts.HasDiscount();
+            // "$100" is shown as the crossed-out price when the store has no max-price product.
+            ViewModel.MaxPrice = _maxPriceProduct?.LocalizedPrice ?? "$100";
+            ViewModel.IsShowMaxPrice = isShowDiscount;
+            ViewModel.Header = isShowDiscount ? "Best Offer" : "Upgrade Now!";
+        }
+
+        void SetActiveTab(bool isAllExams) {
+            ViewModel.IsAllExamsTabActive = isAllExams;
+            if(isAllExams) {
+                InitDiscountView(true);
+                _buttonAllExams.BackgroundColor = _buttonAllExams.BorderColor = Theme.MainColor;
+                _buttonAllExams.TextColor = Color.White;
+                _buttonOnly.BackgroundColor = _buttonOnly.BorderColor = Color.White;
+                _buttonOnly.TextColor = Theme.MainColor;
+                _selectedProduct = _allExamsProduct;
+                ViewModel.Price = _selectedProduct.LocalizedPrice;
+                return;
+            }
+
+            InitDiscountView(false);
+            _buttonOnly.BackgroundColor = _buttonOnly.BorderColor = Theme.MainColor;
+            _buttonOnly.TextColor = Color.White;
+            _buttonAllExams.BackgroundColor = _buttonAllExams.BorderColor = Color.White;
+            _buttonAllExams.TextColor = Theme.MainColor;
+            _selectedProduct = _oneExamProduct;
+            ViewModel.Price = _selectedProduct.LocalizedPrice;
+        }
+
+        void FillTrackingData(
+            IAPService.ProductInfo productInfo, IAPService.PurchaseResult result, 
+            string price, bool isSuccess
+        ) {
+            _trackingData.CheckoutResult = isSuccess ? "Success" : "Error";
+            _trackingData.CheckoutResultMessage = result.ErrorMessage ?? "";
+            _trackingData.Currency = productInfo.BillingProductObj?.CurrencyCode ?? "";
+            _trackingData.LocalizedPrice = price;
+            _trackingData.ProductId = productInfo.ProductId;
+            _trackingData.PaymentState = isSuccess ? result.State.ToString() : "Unknown";
+            _trackingData.Time = DateTime.Now.ToUniversalTime().ToString();
+            _trackingData.Country = System.Globalization.RegionInfo.CurrentRegion.DisplayName;
+            _trackingData.CloseAction = "Checkout";
+        }
+
+        void LogPayment(AC.PaymentTrackingData trackingData) {
+            var props = trackingData.ToPropsList();
+            props.Add(("Email", StorageUsers.Me.email));
+
+            var payStr = new StringBuilder();
+            payStr.AppendLine("NEW PAYMENT ATTEMPT: ");
+            foreach(var prop in props)
+                payStr.AppendLine($"\t{prop.Item1} = {prop.Item2}");
+
+            payStr.AppendLine();
+            Logger.Log(payStr.ToString(), type: "INFO");
+        }
+
+        void OnTabButtonClicked(object sender, EventArgs e) {
+            if((Button)sender == _buttonOnly) {
+                SetActiveTab(false);
+                return;
+            }
+
+            SetActiveTab(true);
+        }
+
+        async Task BuyPremiumCommand() {
+            // Captured before the purchase so the logged and saved price is the one the user saw.
+            var localizedPrice = _selectedProduct.LocalizedPrice;
+
+            // Runs before a new purchase, presumably so an earlier consumable left unacknowledged
+            // does not block the store.
+            await StoragePurchases.EnsureConsumableAcknowledged();
+
+            var result = await IAPService.MakePurchase(_selectedProduct);
+
+            result.Price = localizedPrice;
+            if(result.HasError) {
+                if(result.IsShowError)
+                    await App.AlertAsync(result.ErrorMessage, "Oops!", "OK");
+            } else {
+                // Cache flags are reset only on success, before the purchase is saved, so premium
+                // state is re-read afterwards.
+                ResetCacheFlags();
+
+                // The local record stores whether the server save succeeded.
+                var isSaved = StoragePurchases.SavePurchaseOnServer(result, _selectedProduct, true);
+                StoragePurchases.SavePurchaseInLocalDb(result, _selectedProduct, isSaved);
+
+                if(Device.RuntimePlatform == Device.Android)
+                    await App.AlertAsync("Thank you for purchase!", "Well done!", "You're welcome");
+            }
+
+            var isSuccess = !result.HasError;
+
+            // Every attempt is tracked, failed ones too; the payment state is recorded only on
+            // success and is "Unknown" otherwise.
+            FillTrackingData(_selectedProduct, result, localizedPrice, isSuccess);
+            LogPayment(_trackingData);
+            AC.TrackPayment(_trackingData);
+
+            if(isSuccess) {
+                LearnStorage.UnlockTests();
+                Theme.OnExamBought();
+
+                await Discounts.CancelPreviousVersionNotifications();
+
+                StorageNotifications.EnsureUserSegmentSetForPushes(true);
+
+                // The popup is closed before navigating so the main page is not covered by it.
+                await HideAsync();
+
+                if(_gotoMainOnSuccess)
+                    AppShell.GotoMain("//main/exams", false);
+            }
+        }
+    }
+
+    public class ExplanationViewModel : ViewModels.ViewModelBase {
+
+        public string Explanation {
+            get { return _explanation; }
+            set {
+                // Ordinal comparison, so a change in case alone still raises PropertyChanged.
+                if(string.Equals(_explanation, value, StringComparison.Ordinal))
+                    return;
+
+                _explanation = value;
+                OnPropertyChanged();
+            }
+        }
+        public TimeSpan RemindTime {
+            get { return _remindTime; }
+            set {
+                if(TimeSpan.Equals(_remindTime, value))
+                    return;
+
+                _remindTime = value;
+                OnPropertyChanged();
+            }
+        }
+
+        string _explanation = "No explanation found";
+        /// <summary>
+        /// Defaults to the current time of day at the moment the view model is created.
+        /// </summary>
+        TimeSpan _remindTime = DateTime.Now.TimeOfDay;
+    }
+}

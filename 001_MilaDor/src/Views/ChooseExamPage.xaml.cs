@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using MilaDor.Services;
+using MilaDor.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MilaDor.Views {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ChooseExamPage : ContentPage {
+        
+    }
+
+    /// <summary>
+    /// Lists the exams for the current platform; the list is built once in the constructor and
+    /// replaced only through Exams.
+    /// </summary>
+    public class ChooseExamViewModel : ViewModelBase {
+        List<Exam> _exams = new List<Exam>();
+        public List<Exam> Exams {
+            get => _exams;
+            set {
+                // Equals compares list references, so a new list with the same items still raises
+                // the notification, while changes made to the current list in place never do.
+                if (Equals(_exams, value))
+                    return;
+
+                _exams = value;
+                OnPropertyChanged();
+            }
+        }
+
+        bool _isContinueEnabled;
+        public bool IsContinueEnabled {
+            get => _isContinueEnabled;
+            set {
+                if (_isContinueEnabled == value)
+                    return;
+
+                _isContinueEnabled = value;
+                // ButtonOpacity is derived from this flag, so bindings on it must be notified too.
+                OnPropertyChanged(nameof(ButtonOpacity));
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// A disabled continue button is drawn at half opacity.
+        /// </summary>
+        public double ButtonOpacity => IsContinueEnabled ? 1D : 0.5D;
+
+        public ChooseExamViewModel() {
+            // Only one platform's exams are loaded; App.IsAWS decides which catalog appears.
+            if (App.IsAWS) {
+                FillAwsExams();
+                return;
+            }
+
+            FillAzureExams();
+        }
+
+        void FillAzureExams() {
+            // The list starts empty here, so clearing only matters if this is called again.
+            Exams.Clear();
+            // Titles are rendered in three parts: BeginTitle, then TitleKeyword in
+            // TitleKeywordColor, then EndTitle; leading and trailing spaces in those parts supply
+            // the gaps between words.
+            Exams.Add(new Exam { Title = "Microsoft Azure <i>Fundamentals</i>", CodeName = "AZ-900", Image = "choose_az900", BeginTitle = "Microsoft Azure ", TitleKeyword = "Fundamentals", TitleKeywordColor = Theme.AZ900Color, EndTitle = "",IsUpdated = true });
+            Exams.Add(new Exam { Title = "Microsoft Azure <i>Administrator</i>", CodeName = "AZ-104", Image = "choose_az104", BeginTitle = "Microsoft Azure ", TitleKeyword = "Administrator", TitleKeywordColor = Theme.AZ104Color, EndTitle = "",IsUpdated = true });
+            Exams.Add(new Exam { Title = "<i>Developing</i> Solutions for Microsoft Azure", CodeName = "AZ-204", Image = "choose_az204", BeginTitle = "", TitleKeyword = "Developing Solutions ", TitleKeywordColor = Theme.AZ204Color, EndTitle = " for Microsoft Azure",IsUpdated = true });
+            Exams.Add(new Exam { Title = "Designing Microsoft Azure <i>Infrastructure</i> Solutions", CodeName = "AZ-305", Image = "choose_az305", BeginTitle = "Designing Microsoft Azure ", TitleKeyword = "Infrastructure Solutions", TitleKeywordColor = Theme.AZ305Color, EndTitle = "" });
+            Exams.Add(new Exam { Title = "Designing and Implementing Microsoft <i>DevOps</i> Solutions", CodeName = "AZ-400", Image = "choose_az400", BeginTitle = "Designing and Implementing Microsoft ", TitleKeyword = "DevOps Solutions", TitleKeywordColor = Theme.AZ400Color, EndTitle = "" });
+            Exams.Add(new Exam { Title = "Microsoft Azure <i>Security</i> Technologies", CodeName = "AZ-500", Image = "choose_az500", BeginTitle = "Microsoft Azure ", TitleKeyword = "Security Technologies", TitleKeywordColor = Theme.AZ500Color, EndTitle = "" });
+            Exams.Add(new Exam { Title = "Microsoft Azure Data Fundamentals", CodeName = "DP-900", Image = "choose_dp900" , IsNew = true, BeginTitle = "Microsoft Azure ", TitleKeyword = "Data Fundamentals", TitleKeywordColor = Theme.DP900Color, EndTitle = "" });
+            Exams.Add(new Exam { Title = "Data Engineering on Microsoft Azure", CodeName = "DP-203", Image = "choose_dp203", IsNew = false, BeginTitle = "", TitleKeyword = "Data Engineering ", TitleKeywordColor = Theme.DP203Color, EndTitle = " on Microsoft Azure" });
+
+
+            // Title holds the full name, with <i> around the highlighted word in some entries.
+            Exams.Add(new Exam { Title = "Microsoft Azure AI Fundamentals", CodeName = "AI-900", Image = "choose_ai900", IsNew = false, BeginTitle = "Microsoft Azure ", TitleKeyword = "AI Fundamentals", TitleKeywordColor = Theme.AI900Color, EndTitle = "" });
+            // This entry reuses the AI-900 image and color and has an empty keyword, so only
+            // "Microsoft Azure " is shown in the split title.
+            Exams.Add(new Exam { Title = "Designing and Implementing a Microsoft Azure AI Solution", CodeName = "AI-102", Image = "choose_ai900", IsNew = true, BeginTitle = "Microsoft Azure ", TitleKeyword = "", TitleKeywordColor = Theme.AI900Color, EndTitle = "" });
+            Exams.Add(new Exam { Title = "Microsoft Security, Compliance, and Identity Fundamentals", CodeName = "SC-900", Image = "choose_sc900", IsNew = true, BeginTitle = "", TitleKeyword = "Security", TitleKeywordColor = Theme.SC900Color, EndTitle = ", Compliance, and Identity Fundamentals" });
+        }
+
+        /// <summary>
+        /// Unlike the Azure list this does not clear first, so a second call would duplicate
+        /// entries.
+        /// </summary>
+        void FillAwsExams() {
+            // AWS entries reuse the Azure exam colors, and the CLF-C02 entry uses the
+            // choose_clf_c01 image.
+            Exams.Add(new Exam { Title = "AWS Certified Cloud Practitioner", CodeName = "CLF-C02", Image = "choose_clf_c01", BeginTitle = "AWS Certified ", TitleKeyword = "Cloud Practitioner", TitleKeywordColor = Theme.AZ900Color, EndTitle = "",IsUpdated = true });
+            Exams.Add(new Exam { Title = "AWS Certified Solutions Architect - Associate", CodeName = "SAA-C03", Image = "choose_saa_c03", BeginTitle = "AWS Certified ", TitleKeyword = "Solutions Architect", TitleKeywordColor = Theme.AZ104Color, EndTitle = " Associate" });
+            Exams.Add(new Exam { Title = "AWS Certified Developer - Associate", CodeName = "DVA-C02", Image = "choose_dva_c02", BeginTitle = "AWS Certified ", TitleKeyword = "Developer ", TitleKeywordColor = Theme.AZ204Color, EndTitle = " Associate" });
+            // No TitleKeywordColor is set here, so the keyword uses the default Color value.
+            Exams.Add(new Exam { Title = "AWS Certified Solutions Architect Professional", CodeName = "SAP-C02", Image = "choose_sap_c02", BeginTitle = "AWS Certified ", TitleKeyword = "Solutions Architect", EndTitle = " Professional", IsNew = true });
+            Exams.Add(new Exam { Title = "AWS Certified DevOps Engineer Professional", CodeName = "DOP-C02", Image = "choose_dop_c02", BeginTitle = "AWS Certified ", TitleKeyword = "DevOps Engineer", TitleKeywordColor = Theme.AZ204Color, EndTitle = " Professional", IsNew = true });
+            // This entry shares the DevOps exam image.
+            Exams.Add(new Exam { Title = "AWS Certified SysOps Administrator Associate", CodeName = "SOA-C02", Image = "choose_dop_c02", BeginTitle = "AWS Certified ", TitleKeyword = "SysOps Administrator", TitleKeywordColor = Theme.AZ204Color, EndTitle = " Associate", IsNew = true });
+        }
+
+        
+
+        /// <summary>
+        /// One selectable exam tile; selection and availability drive its border, background and
+        /// padding.
+        /// </summary>
+        public class Exam : ViewModelBase {
+            bool _isSelected;
+            public bool IsSelected {
+                get => _isSelected;
+                set {
+                    if (_isSelected == value)
+                        return;
+
+                    _isSelected = value;
+                    // BorderColor and BlockBackground depend on IsSelected, so their bindings are
+                    // notified along with it.
+                    OnPropertyChanged(nameof(BorderColor));
+                    OnPropertyChanged(nameof(BlockBackground));
+                    OnPropertyChanged();
+                }
+            }
+
+            /// <summary>
+            /// Selected tiles get a blue border and a light blue fill; unselected ones are white.
+            /// </summary>
+            public Color BorderColor => IsSelected ? Color.FromHex("#22C0FF") : Color.White;
+
+            public Color BlockBackground => IsSelected ? Color.FromHex("#C5EEFF") : Color.White;
+
+            /// <summary>
+            /// A coming-soon tile gets a padding of -1 on every side, unavailable ones otherwise 1.
+            /// </summary>
+            public Thickness Padding => IsComingSoon ? new Thickness(-1,-1,-1,-1) : new Thickness(1,1,1,1);
+
+            ImageSource _image;
+            public ImageSource Image {
+                get => _image;
+                set {
+                    if (Equals(_image, value))
+                        return;
+
+                    _image = value;
+                    OnPropertyChanged();
+                }
+            }
+
+            string _codeName;
+            public string CodeName {
+                get => _codeName; 
+                set {
+                    // Ordinal comparison: a change in case alone counts as a new value and raises
+                    // a notification.
+                    if (string.Equals(_codeName, value, StringComparison.Ordinal)) 
+                        return; 
+                    
+                    _codeName = value; 
+                    OnPropertyChanged(); 
+                }
+            }
+            
+            bool _isComingSoon;
+            public bool IsComingSoon {
+                get => _isComingSoon; 
+                set {
+                    if (_isComingSoon == value) 
+                        return; 
+                    
+                    _isComingSoon = value; 
+                    // Padding depends on this flag, so its binding is refreshed too.
+                    OnPropertyChanged(nameof(Padding));
+                    OnPropertyChanged(); 
+                }
+            }
+
+            bool _isNew;
+            public bool IsNew {
+                get => _isNew; 
+                set {
+                    if (_isNew == value) 
+                        return; 
+                    
+                    _isNew = value; 
+                    OnPropertyChanged(); 
+                }
+            }
+
+            bool _isUpdated;
+            public bool IsUpdated {
+                get => _isUpdated; 
+                set {
+                    if (_isUpdated == value) 
+                        return; 
+                    
+                    _isUpdated = value; 
+                    OnPropertyChanged(); 
+                }
+            }
+
+            string _beginTitle;
+            public string BeginTitle {
+                get => _beginTitle; 
+                set {
+                    if (string.Equals(_beginTitle, value, StringComparison.Ordinal)) 
+                        return; 
+                    
+                    _beginTitle = value; 
+                    OnPropertyChanged(); 
+                }
+            }
+            
+            string _titleKeyword;
+            public string TitleKeyword {
+                get => _titleKeyword; 
+                set {
+                    if (string.Equals(_titleKeyword, value, StringComparison.Ordinal)) 
+                        return; 
+                    
+                    _titleKeyword = value; 
+                    OnPropertyChanged(); 
+                }
+            }
+            
+            Color _titleKeywordColor;
+            public Color TitleKeywordColor {
+                get => _titleKeywordColor; 
+                set {
+                    // Color equality compares its components, so assigning an equal color raises
+                    // no notification.
+                    if (_titleKeywordColor == value) 
+                        return;
+                    
+                    _titleKeywordColor = value;
+                    
+                    OnPropertyChanged();
+                }
+            }
+
+            string _endTitle;
+            public string EndTitle {
+                get => _endTitle;
+                set {
+                    if (string.Equals(_endTitle, value, StringComparison.Ordinal)) 
+                        return; 
+                    
+                    _endTitle = value; 
+                    OnPropertyChanged(); 
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using MilaDor.Models;
+using MilaDor.Services;
+using MilaDor.ViewModels;
+using System;
+using System.Runtime.CompilerServices;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+namespace MilaDor.Views {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ProgressRootPage : ContentPage {
+        
+
+        /// <summary>
+        /// The view model is static, so its state persists across page instances and every instance
+        /// shares one model.
+        /// </summary>
+        public static ProgressViewModel ViewModel { get; set; } = new ProgressViewModel();
+        
+        
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        protected override void OnAppearing() {
+            base.OnAppearing();
+            // The premium check runs on every appearance so the offer hides as soon as access is
+            // granted elsewhere.
+            ViewModel.IsShowGetPremium = !PremiumAccess.HasPremiumAccess();
+            ViewModel.MainColor = Theme.MainColor;
+            // The stats setters run before the pass count, which is then sent to analytics below,
+            // so TrackProgress reports the freshly calculated total.
+            ViewModel.SetContentStats();
+            ViewModel.SetExamStats();
+            ViewModel.CalculateQuizzesPassed();
+
+            TrackProgress();
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        static void TrackProgress() {
+            AC.TrackProgress(ViewModel.TotalQuizzesPassed, StorageUsers.ActiveExamStr, false);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        static void ButtonLogout_OnClicked(object sender, EventArgs e) {
+            // The status bar is reset to the default before leaving, because the exam picker does
+            // not use this page's theme color.
+            Theme.UpdateStatusBarDefault();
+            AppShell.Goto<ChooseExamPage>(null);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        void UpdateTabsUI(bool isOverall) {
+            ViewModel.IsOverallTabActive = isOverall;
+            ViewModel.IsSectionsTabActive = !isOverall;
+
+            // Despite the names, _buttonOverall is always the "active" local and _buttonPerSection
+            // the "inactive" one; the branch below decides which one gets the filled style.
+            var activeButton = _buttonOverall;
+            var inactiveButton = _buttonPerSection;
+            
+            // Selected tab is filled with the main color and white text, the other is white with
+            // main-color text.
+            if (!isOverall) {
+                inactiveButton.BackgroundColor = inactiveButton.BorderColor = Theme.MainColor;
+                inactiveButton.TextColor = Color.White;
+
+                activeButton.BackgroundColor = activeButton.BorderColor = Color.White;
+                activeButton.TextColor = Theme.MainColor;
+            } else {
+                activeButton.BackgroundColor = activeButton.BorderColor = Theme.MainColor;
+                activeButton.TextColor = Color.White;
+
+                inactiveButton.BackgroundColor = inactiveButton.BorderColor = Color.White;
+                inactiveButton.TextColor = Theme.MainColor;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        void TabButton_OnClicked(object sender, EventArgs e) {
+            // Any sender other than _buttonOverall is treated as the per-section tab.
+            if (sender == _buttonOverall)
+                UpdateTabsUI(true);
+            else
+                UpdateTabsUI(false);
+        }
+    }
+}

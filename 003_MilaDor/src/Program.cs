@@ -1,0 +1,12 @@
+using System;
+
+namespace MilaDor
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            Console.WriteLine("Hello World!");
+        }
+    }
+}
