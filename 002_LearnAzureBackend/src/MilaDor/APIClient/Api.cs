@@ -33,7 +33,7 @@ namespace MilaDor.APIClient
 
 		public Api()
         {
-			Init(DefaultBaseUrl);
+			Init(Environment.GetEnvironmentVariable("MILADOR_API_URL") ?? DefaultBaseUrl);
 		}
 
 		/// <summary>
