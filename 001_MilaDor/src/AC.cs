@@ -9,7 +9,6 @@ using MilaDor.Services;
 using Xamarin.Essentials;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;
-using MethodBoundaryAspect.Fody.Attributes;
 
 namespace MilaDor
 {

@@ -6,7 +6,6 @@ using MilaDor.Models;
 using MilaDor.Services;
 using MilaDor.Views;
 using MilaDor.Views.Startup;
-using Microsoft.AppCenter.Analytics;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -52,6 +51,10 @@ namespace MilaDor
         public static string AnotherAppStoreUrl => IsAWS ? (IsAndroid ? GooglePlayAzure : AppStoreAzure) : (IsAndroid ? GooglePlayAWS : AppStoreAWS);
         
         public static bool IsDebug => false;
+
+        // Only the XAML uses the toolkit; this reference keeps its assembly referenced for the
+        // XAML compiler.
+        static readonly Type _xamlToolkit = typeof(Xamarin.CommunityToolkit.UI.Views.Expander);
 
         private static bool _isDbInitialized = false;
         private static string _dbError;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using MilaDor.Services;
 using MilaDor.Views;
 using MilaDor.Views.Startup;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 
 namespace MilaDor
@@ -34,7 +33,7 @@ namespace MilaDor
         {
             // Always returns true, so the system back button never pops Shell navigation by
             // itself. Only a presented page that implements IBackButtonHandler reacts to it.
-            if (Shell.Current?.CurrentItem?.CurrentItem?.PresentedPage is IBackButtonHandler handler)
+            if ((Shell.Current?.CurrentItem?.CurrentItem as IShellSectionController)?.PresentedPage is IBackButtonHandler handler)
             {
                 handler.Back();
             }

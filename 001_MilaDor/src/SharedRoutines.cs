@@ -5,7 +5,6 @@ using MilaDor.Views;
 using RestSharp;
 using System;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

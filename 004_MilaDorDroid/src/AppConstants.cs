@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MilaDor.Models;
-using LearnAWS;
 
 namespace MilaDor.Droid
 {

@@ -7,7 +7,6 @@ using Firebase;
 using Firebase.Messaging;
 using MilaDor.Models;
 using MilaDor.Services;
-using LearnAWS;
 
 namespace MilaDor.Droid
 {
@@ -48,7 +47,7 @@ namespace MilaDor.Droid
                 // registration and carries the same tags.
                 var t3 = Hub.RegisterTemplate(t2, "defaultTemplate", AppConstants.FCMTemplateBody, AppConstants.SubscriptionTags.ToArray());
 
-                StorageNotifications.SavePushNotificationsUserSegmentToDB(deviceId: token);
+                StorageNotifications.SavePushNotificationsUserSegmentToDB(userSegment: null, token: token);
 
                 Logger.Log("NOTS: HUB REGISTERED");
             }

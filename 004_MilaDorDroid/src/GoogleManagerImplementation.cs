@@ -11,6 +11,8 @@ using MilaDor.Services;
 using Xamarin.Forms;
 using GoogleUser = MilaDor.Services.GoogleUser;
 
+[assembly: Dependency(typeof(MilaDor.Droid.GoogleManagerImplementation))]
+
 namespace MilaDor.Droid
 {
     /// <summary>

@@ -1,4 +1,4 @@
-using MilaDor.DAL.MainRepository;
+using static MilaDor.DAL.MainRepository;
 using System;
 using System.Collections.Generic;
 

@@ -4,11 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using MilaDor.DAL.MainRepository;
+using MilaDor.DAL;
+using static MilaDor.DAL.MainRepository;
 using MilaDor.Services;
 using Newtonsoft.Json;
 using LearnAzureBackend.Responses;
-using MethodBoundaryAspect.Fody.Attributes;
 using Xamarin.Essentials;
 
 // ReSharper disable ParameterHidesMember

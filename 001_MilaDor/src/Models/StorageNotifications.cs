@@ -1,15 +1,12 @@
-using Microsoft.AppCenter.Analytics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MethodBoundaryAspect.Fody.Attributes;
 using Environment = System.Environment;
 using Xamarin.Forms;
 
 using MilaDor.APIClient;
 using MilaDor.DAL;
 
-using Xamarin.CommunityToolkit.Helpers;
 
 using SQLite;
 

@@ -3,11 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Helpers;
 using LearnAzureBackend;
 using LearnAzureBackend.Models;
 using LearnAzureBackend.Responses;
-using MethodBoundaryAspect.Fody.Attributes;
 using MilaDor.DAL;
 using MilaDor.Services;
 using Newtonsoft.Json;
@@ -200,7 +198,7 @@ namespace MilaDor.Models
                 //Re-add the device in case it was deleted and developer cannot spot where it comes from
                 if (!result.IsDeviceExists)
                 {
-                    var deviceResponse = ApiService.NewDevice();
+                    ApiService.NewDevice();
                 }
 
                 

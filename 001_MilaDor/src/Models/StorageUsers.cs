@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using MilaDor.DAL;
 using MilaDor.Services;
-using MilaDor.Services.Discounts;
+using static MilaDor.Services.Discounts;
 using MilaDor.Views;
 using LearnAzureBackend.Models;
 using SQLite;

@@ -2,18 +2,14 @@ namespace MilaDor.Services
 {
     using MilaDor.DAL;
 
-    using LocalNotificationCenter;
 
-    using Microsoft.AppCenter.Crashes;
 
-    using Plugin.InAppBilling;
 
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
 
-    using Xamarin.CommunityToolkit.Helpers;
     using Xamarin.Essentials;
     using Xamarin.Forms;
 
@@ -83,7 +79,7 @@ namespace MilaDor.Services
             {
                 // Any failure is logged and swallowed, so callers never see an exception from this
                 // cleanup.
-                Logger.Error(message: "", ex: ex);
+                Logger.Error(msg: "", ex: ex);
             }
         }
 

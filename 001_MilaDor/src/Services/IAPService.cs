@@ -6,7 +6,6 @@ using Plugin.InAppBilling;
 using Xamarin.Essentials;
 using Device = Xamarin.Forms.Device;
 using MilaDor.Views;
-using Rg.Plugins.Popup.Services;
 using MilaDor.Services;
 
 namespace MilaDor.Services

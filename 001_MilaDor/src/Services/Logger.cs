@@ -1,5 +1,4 @@
 using MilaDor.Services;
-using MethodBoundaryAspect.Fody.Attributes;
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MilaDor.DAL.MainRepository;
+using static MilaDor.DAL.MainRepository;
 using MilaDor.Models;
 using MilaDor.Views;
 using Newtonsoft.Json;

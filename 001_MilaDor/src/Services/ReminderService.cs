@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using MethodBoundaryAspect.Fody.Attributes;
 
 namespace MilaDor.Services
 {
@@ -78,7 +77,7 @@ namespace MilaDor.Services
 
                 // Both reminder ids are cancelled first, so changing the period or time replaces
                 // the old schedule instead of adding to it.
-                LocalNotificationCenter.Current.Cancel(100, 101);
+                LocalNotificationCenter.Current.Cancel(new[] { 100, 101 });
 
                 // Throws KeyNotFoundException for a Period with no entry in Inervals. The catch
                 // below reports this through App.Error.

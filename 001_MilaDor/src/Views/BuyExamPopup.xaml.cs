@@ -4,13 +4,16 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using MilaDor.Services;
-using MilaDor.Services.IAPService;
+using static MilaDor.Services.PremiumAccess;
+using MilaDor.Models;
+using System.Text;
+using static MilaDor.Services.IAPService;
 using Microsoft.AppCenter.Crashes;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static AC;
+using static MilaDor.AC;
 using static MilaDor.Services.PlatformDelegates;
 
 namespace MilaDor.Views
@@ -54,146 +57,9 @@ namespace MilaDor.Views
         }
 
         //============================================================
-        private static async Task<List<ProductInfo>> GetProductInfos(bool isShowOfflinePopup = false)
+        public static Task Show(PremiumFeature premiumFeature, bool gotoMainOnSuccess = false, bool allExamsOnly = false)
         {
-            var products = await App.IapService.GetProductInfo();
-            if (products == null || products.Count == 0)
-            {
-                var userProfile = await MilaDor.Services.UserProfileService.GetFromDatabase();
-                // The network dialog is skipped only when the call comes from Show and the stored
-                // profile has AreDetailsVisible set to false. A null profile still shows the
-                // dialog, and so do all InitPrices calls.
-                if (!(isShowOfflinePopup && userProfile?.AreDetailsVisible == false))
-                {
-                    if (await App.Confirm("Oops", "There is a problem with your network connection or the Google Play service is temporarily unavailable.\nWould you like to try again?", "Retry", "Cancel"))
-                    {
-                        // Try again
-                        products = await GetProductInfos();
-                    }
-                }
-            }
-
-            // Exam codes valid also for IPad if exists in list (except AWS)
-            var examCodes = CertificationProvider.GetAvailableExamNames();
-            // On iOS, only the combined product and the products whose id contains an available
-            // exam code are kept. AWS is removed from the codes first, so AWS products survive
-            // only when their id also contains "All-exams".
-            if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS)
-            {
-                examCodes.Remove("AWS");
-                // The null-conditional keeps a null list null instead of throwing when no products
-                // were loaded.
-                products = products?.Where(p => p.ProductId.Contains("All-exams") || examCodes.Any(c => p.ProductId.Contains(c))).ToList();
-            }
-
-            return products;
-        }
-
-        //============================================================
-        public static async Task Show(PremiumFeature premiumFeature, bool gotoMainOnSuccess = false, bool allExamsOnly = false)
-        {
-            // Any open popup is closed first, so at most one purchase popup is pushed.
-            Hide();
-
-            var popup = new BuyExamPopup
-            {
-                _gotoMainOnSuccess = gotoMainOnSuccess,
-                _isAllExamsOnly = allExamsOnly || ShowAllExamsOnly
-            };
-
-            // This must run before SetActiveTab. With one or fewer available certificates it
-            // forces _isAllExamsOnly to true, and SetActiveTab then reads that updated flag.
-            popup.InitDiscountView(popup._isAllExamsOnly);
-
-            App.LogActivity($"{App.UserProfile.Name} hit payment popup from feature '{FeatureToString(premiumFeature)}'");
-
-            var products = await GetProductInfos(isShowOfflinePopup: true);
-            // If there are no products, the popup is never pushed, and the caller gets no signal
-            // beyond an early return.
-            if (products == null || products.Count == 0)
-            {
-                return;
-            }
-
-            // Any id without "All" counts as the single-exam product. The combined product must
-            // contain "All-". Either can be null if no id matches.
-            popup._oneExamProduct = products.FirstOrDefault(p => !p.ProductId.Contains("All"));
-            popup._allExamsProduct = products.FirstOrDefault(p => p.ProductId.Contains("All-"));
-            // The higher-priced of the two products by PriceAmountMicros. For example, 9990000
-            // beats 4990000.
-            popup._maxPriceProduct = new List<ProductInfo> { popup._oneExamProduct, popup._allExamsProduct }.OrderByDescending(p => p.PriceAmountMicros).First();
-
-            popup._trackingData = new PaymentTrackingData() { FeatureSource = FeatureToString(premiumFeature) };
-
-            popup.SetActiveTab(popup._isAllExamsOnly);
-
-            var popupNavigation = PopupNavigation.Instance;
-            // The popup was just created, so this guards against a double push only if the same
-            // instance is already on the stack.
-            if (!popupNavigation.PopupStack.Contains(popup))
-            {
-                await popupNavigation.PushAsync(popup);
-            }
-        }
-
-        //============================================================
-        [HandleExceptions]
-        private void InitDiscountView(bool allExams)
-        {
-            if (ShowAllExamsOnly)
-            {
-                ButtonsPanel.IsVisible = false;
-                AllExamsTab.IsVisible = true;
-            }
-            else
-            {
-                var availableExams = CertificationProvider.GetAvailableCertificates(false).Count;
-                if (availableExams <= 1)
-                {
-                    OnlyExamDiscountLabel.IsVisible = false;
-                    AllExamsDiscountLabel.IsVisible = false;
-
-                    _isAllExamsOnly = true;
-                    ButtonsPanel.IsVisible = false;
-                    AllExamsTab.IsVisible = true;
-                }
-                else
-                {
-                    var discount = $"{SaveConstants.ALL_TO_ONE_PAYMENTS_RATIO} Exams";
-                    OnlyExamDiscountLabel.IsVisible = !allExams;
-                    OnlyExamDiscountLabel.Text = "SAVE" + Environment.NewLine + discount;
-                    AllExamsDiscountLabel.IsVisible = allExams;
-                    AllExamsDiscountLabel.Text = "SAVE" + Environment.NewLine + discount;
-                    ButtonsPanel.IsVisible = true;
-                    AllExamsTab.IsVisible = false;
-                }
-
-                if (Device.RuntimePlatform == Device.iOS)
-                {
-                    AllExamsTab.IsVisible = false;
-                }
-            }
-        }
-
-        //============================================================
-        [HandleExceptions]
-        private void SetActiveTab(bool isAllExams)
-        {
-            _selectedProduct = isAllExams ? _allExamsProduct : _oneExamProduct;
-            // Trailing zero cents are dropped for display. For example, "$9.00" becomes "$9" and
-            // "9,00 €" becomes "9 €".
-            PaymentButton.Text = $"{AppResources.Purchase} {_selectedProduct.Price.Replace(".00", "").Replace(",00", "")}";
-
-            if (Device.RuntimePlatform == Device.iOS)
-            {
-                // On iOS the combined product keeps its full price string, while a single exam
-                // gets the shortened form.
-                var priceText = _selectedProduct.ProductId.Contains("All") ? _selectedProduct.Price : _selectedProduct.Price.Replace(".00", "").Replace(",00", "");
-                ButtonIosPrice.Text = $"(The cost is {priceText})";
-            }
-
-            _buttonOnly.IsChecked = !isAllExams;
-            _buttonAllExams.IsChecked = isAllExams;
+            return ShowAsync(premiumFeature, allExamsOnly, gotoMainOnSuccess);
         }
 
         //============================================================
@@ -276,32 +142,6 @@ namespace MilaDor.Views
         }
 
         //============================================================
-        private async Task FillPrices()
-        {
-            // Get available exams
-            var availableExams = CertificationProvider.GetAvailableCertificates(false);
-            // With no available certificates there is nothing to sell, so the popup closes itself.
-            if (availableExams.Count == 0)
-            {
-                await HideAsync();
-                return;
-            }
-
-            // A null product here means the matching id was missing from the store list. The popup
-            // then closes instead of showing an empty price.
-            _selectedProduct = _isAllExamsOnly ? _allExamsProduct : _oneExamProduct;
-
-            if (_selectedProduct != null)
-            {
-                PaymentButton.Text = $"{AppResources.Purchase} {_selectedProduct.Price.Replace(".00", "").Replace(",00", "")}";
-            }
-            else
-            {
-                await HideAsync();
-            }
-        }
-
-        //============================================================
         private ProductInfo GetInAppPurchaseByExamAndCountry(List<ProductInfo> products, string examName)
         {
             try
@@ -366,104 +206,6 @@ namespace MilaDor.Views
         }
 
         //============================================================
-        private async Task ProcessPayment()
-        {
-            if (_selectedProduct == null)
-            {
-                return;
-            }
-
-            string response;
-            // When offline, the store is not called. The close button is moved back to its origin
-            // and the offline panel stays visible, because auto-hide is turned off.
-            if (MachineStatus.IsOfflineOrBadInternet(out response))
-            {
-                await PopupCloseButton.TranslateTo(0, 0);
-                AutoHideOffline = false;
-                PopupOfflinePanel.IsVisible = true;
-
-                return;
-            }
-
-            // Both price and currency code are captured before payment for tracking, for example
-            // "$9.99 USD".
-            var priceString = $"{_selectedProduct.Price} {_selectedProduct.PriceCurrencyCode}";
-            PurchaseResult paymentResult = await App.IapService.PayToExam(_selectedProduct);
-            switch (paymentResult)
-            {
-                case PurchaseResult.Success:
-                    FillTrackingData(_selectedProduct, paymentResult, priceString, true);
-
-                    // The popup is closed on the main thread before any navigation to the main
-                    // page.
-                    await Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () =>
-                    {
-                        await HideAsync();
-                    });
-
-                    // The app switches to the main page only when requested, when the main page is
-                    // not already shown, and when there is at most one modal page.
-                    if (_gotoMainOnSuccess && !(Application.Current as App).MainPageIsShown && (Application.Current.MainPage.Navigation.ModalStack.Count <= 1))
-                    {
-                        await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() =>
-                        {
-                            (Application.Current as App).ShowMainPage();
-                        });
-                    }
-
-                    break;
-                case PurchaseResult.Failed:
-                    FillTrackingData(_selectedProduct, paymentResult, priceString, false);
-                    App.Error("Payment failed", "Purchase Error", "OK");
-                    break;
-                case PurchaseResult.Restored:
-                    FillTrackingData(_selectedProduct, paymentResult, priceString, true);
-                    // A restored purchase refreshes licenses before the popup closes.
-                    await UpdateLicenses(true);
-                    await HideAsync();
-                    break;
-                case PurchaseResult.NotPurchased:
-                    // This exception surfaces in Pay_Clicked as the "Unable to process purchase"
-                    // alert.
-                    throw new MilaDorException("You have to buy it first");
-            }
-        }
-
-        //============================================================
-        [HandleExceptions]
-        private void FillTrackingData(ProductInfo productInfo, PurchaseResult result, string price, bool isSuccess)
-        {
-            // NotPurchased never reaches here from ProcessPayment, which throws on it first. Other
-            // results are recorded by their enum name.
-            var type = result == PurchaseResult.NotPurchased ? "New Purchase" : result.ToString();
-            _trackingData.CloseAction = $"OnPayment{(isSuccess ? "Success" : "Failure")}";
-            _trackingData.PaymentType = type;
-            _trackingData.PriceString = price;
-            // Only the text before the first parenthesis is kept. For example, "One exam (Exam
-            // App)" becomes "One exam".
-            _trackingData.ProductName = productInfo.Title.Split('(').First().TrimEnd();
-            _trackingData.ProductId = productInfo.ProductId;
-
-            LogPayment(_trackingData);
-        }
-
-        //============================================================
-        [HandleExceptions]
-        private void LogPayment(PaymentTrackingData trackingData)
-        {
-            AC.TrackPayment(trackingData);
-
-            // Every outcome is tracked, but only successes are written to the activity and
-            // purchase logs.
-            if (trackingData.CloseAction == "OnPaymentSuccess")
-            {
-                var logString = $"{trackingData.PaymentType}, closed by {trackingData.CloseAction}, tab '{trackingData.Tab}', user '{App.UserProfile.Name}', product '{trackingData.ProductName}', feature '{trackingData.FeatureSource}'";
-                App.LogActivity(logString);
-                App.LogBuy(logString);
-            }
-        }
-
-        //============================================================
         private async void Pay_Clicked(object sender, EventArgs e)
         {
             // The visibility of the plan tabs is saved so the finally block can restore it after
@@ -474,7 +216,7 @@ namespace MilaDor.Views
                 ViewModel.IsBusy = true;
                 ViewModel.IsPlansTabsVisible = false;
 
-                await ProcessPayment();
+                await BuyPremiumCommand();
             }
             catch (Exception ex)
             {
@@ -522,6 +264,252 @@ namespace MilaDor.Views
                 {
                     App.Alert(ex.Message, "Information", "OK");
                 }
+            }
+        }
+
+        static List<IAPService.ProductInfo> _cachedProductInfo = new List<IAPService.ProductInfo>();
+
+        static async Task<List<IAPService.ProductInfo>> GetProductInfos(bool isShowOfflinePopup) {
+            // Returns null when offline, so a failed warm-up leaves the cache null and the next
+            // call goes to the store again.
+            if(!OfflinePopup.CheckInternet(isShowOfflinePopup))
+                return null;
+
+            // A non-empty cache is reused for the rest of the process; an empty list counts as a
+            // miss and triggers a new store query.
+            if(_cachedProductInfo != null && _cachedProductInfo.Count > 0)
+                return _cachedProductInfo;
+
+            // UWP gets an empty list without querying the store, which FillPrices treats as "no
+            // in-app purchases found".
+            if(Device.RuntimePlatform == Device.UWP)
+                return new List<IAPService.ProductInfo>();
+
+            _cachedProductInfo = await IAPService.GetProductInfo();
+            return _cachedProductInfo;
+        }
+
+        /// <summary>
+        /// Warm-up without the offline popup; errors are only logged so startup is never
+        /// interrupted.
+        /// </summary>
+        public static async Task InitPricesCache() {
+            try {
+                _cachedProductInfo = await GetProductInfos(false);
+            } catch(Exception exc) {
+                Logger.Error("Unable to load products info and prices", exc);
+            }
+        }
+
+        public static async Task ShowAsync(PremiumFeature premiumFeature, bool allExamsOnly = false, bool gotoMainOnSuccess = false) {
+            try {
+                // Only one purchase popup can be open at a time; a second call while one is shown
+                // does nothing.
+                if(_activePopup != null)
+                    return;
+
+                if(!OfflinePopup.CheckInternet(true))
+                    return;
+
+                var popup = new BuyExamPopup();
+                popup.ViewModel.FeatureString = FeatureToString(premiumFeature);
+                popup.ViewModel.IsPlansTabsVisible = !allExamsOnly;
+                popup._isAllExamsOnly = allExamsOnly;
+                popup.ViewModel.ActiveExamName = StorageUsers.ActiveExamStr;
+                popup.ViewModel.IsAllExamsTabActive = allExamsOnly;
+                popup._gotoMainOnSuccess = gotoMainOnSuccess;
+
+                // Set before pushing so a call made during the push is already rejected by the
+                // check above.
+                _activePopup = popup;
+
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(_activePopup);
+                // Prices are loaded after the popup is pushed, so it appears at once with a busy
+                // state while the store answers.
+                await _activePopup.FillPrices();
+                // Runs after FillPrices so the all-exams product and its price are already chosen;
+                // if loading failed, _allExamsProduct is null and this throws into the catch
+                // below.
+                popup.SetActiveTab(true);
+                popup = null;
+            } catch(Exception exc) {
+                App.Error("Unable to open popup - " + exc.Message);
+            }
+        }
+
+        async Task FillPrices() {
+            try {
+                ViewModel.IsBusy = true;
+
+                var productInfo = await GetProductInfos(true);
+                if(productInfo == null || productInfo.Count == 0)
+                    throw new ArgumentException("Could not connect to app store or no in-app purchases found");
+
+                var discountProduct = Discounts.GetDiscountProduct();
+                var anyMaxSubstr = Discounts.GetDiscountMaxPriceProduct();
+
+                // One-exam and all-exams purchases both start out selected as the all-exams
+                // product; the one-exam product is only looked up below when tabs are shown.
+                _selectedProduct = _allExamsProduct = GetInAppPurchaseByExamAndCountry(productInfo, discountProduct);
+                _maxPriceProduct = productInfo.FirstOrDefault(p => p.ProductId.Contains(anyMaxSubstr));
+                ViewModel.Price = _selectedProduct?.LocalizedPrice ?? "No connection with store";
+
+                if(_isAllExamsOnly)
+                    return;
+
+                var productName = StorageUsers.ActiveExamStr.Replace("-", "").ToLower();
+                // The clfc02 exam is sold under the clfc01 product, so both share one purchase.
+                if(productName == "clfc02")
+                    productName = "clfc01";
+
+                // When the popup is all-exams only, this is never reached and _oneExamProduct
+                // stays unset, which is fine because the tabs are hidden then.
+                _oneExamProduct = GetInAppPurchaseByExamAndCountry(productInfo, productName);
+            }
+            catch(ArgumentException exc) {
+                await App.ErrorAsync(exc.Message, "Oops!", "OK", exc);
+            }
+            catch(Exception exc) {
+                await App.ErrorAsync(
+                    $"Unable to find correct In-App purchase. Try again later.", "Oops!", "OK", exc
+                );
+            }
+            finally { ViewModel.IsBusy = false; }
+        }
+
+        void ScrollToBottom() {
+            Device.BeginInvokeOnMainThread(async () => {
+                try {
+                    if(Device.RuntimePlatform == Device.Android) {
+                        // Android scrolls by the panel's height; other platforms wait briefly and
+                        // then scroll to the panel's end.
+                        await _rootScroll.ScrollToAsync(0d, _rootPanel.Height, true);
+                        return;
+                    }
+
+                    await Task.Delay(10);
+                    await _rootScroll.ScrollToAsync(_rootPanel, ScrollToPosition.End, true);
+                } catch {
+
+                }
+            });
+        }
+
+        void InitDiscountView(bool allExams) {
+            var isShowDiscount = allExams && Discounts.HasDiscount();
+            // "$100" is shown as the crossed-out price when the store has no max-price product.
+            ViewModel.MaxPrice = _maxPriceProduct?.LocalizedPrice ?? "$100";
+            ViewModel.IsShowMaxPrice = isShowDiscount;
+            ViewModel.Header = isShowDiscount ? "Best Offer" : "Upgrade Now!";
+        }
+
+        void SetActiveTab(bool isAllExams) {
+            ViewModel.IsAllExamsTabActive = isAllExams;
+            if(isAllExams) {
+                InitDiscountView(true);
+                _buttonAllExams.BackgroundColor = _buttonAllExams.BorderColor = Theme.MainColor;
+                _buttonAllExams.TextColor = Color.White;
+                _buttonOnly.BackgroundColor = _buttonOnly.BorderColor = Color.White;
+                _buttonOnly.TextColor = Theme.MainColor;
+                _selectedProduct = _allExamsProduct;
+                ViewModel.Price = _selectedProduct.LocalizedPrice;
+                return;
+            }
+
+            InitDiscountView(false);
+            _buttonOnly.BackgroundColor = _buttonOnly.BorderColor = Theme.MainColor;
+            _buttonOnly.TextColor = Color.White;
+            _buttonAllExams.BackgroundColor = _buttonAllExams.BorderColor = Color.White;
+            _buttonAllExams.TextColor = Theme.MainColor;
+            _selectedProduct = _oneExamProduct;
+            ViewModel.Price = _selectedProduct.LocalizedPrice;
+        }
+
+        void FillTrackingData(
+            IAPService.ProductInfo productInfo, IAPService.PurchaseResult result, 
+            string price, bool isSuccess
+        ) {
+            _trackingData.CheckoutResult = isSuccess ? "Success" : "Error";
+            _trackingData.CheckoutResultMessage = result.ErrorMessage ?? "";
+            _trackingData.Currency = productInfo.BillingProductObj?.CurrencyCode ?? "";
+            _trackingData.LocalizedPrice = price;
+            _trackingData.ProductId = productInfo.ProductId;
+            _trackingData.PaymentState = isSuccess ? result.State.ToString() : "Unknown";
+            _trackingData.Time = DateTime.Now.ToUniversalTime().ToString();
+            _trackingData.Country = System.Globalization.RegionInfo.CurrentRegion.DisplayName;
+            _trackingData.CloseAction = "Checkout";
+        }
+
+        void LogPayment(AC.PaymentTrackingData trackingData) {
+            var props = trackingData.ToPropsList();
+            props.Add(("Email", StorageUsers.Me.email));
+
+            var payStr = new StringBuilder();
+            payStr.AppendLine("NEW PAYMENT ATTEMPT: ");
+            foreach(var prop in props)
+                payStr.AppendLine($"\t{prop.Item1} = {prop.Item2}");
+
+            payStr.AppendLine();
+            Logger.Log(payStr.ToString(), level: "INFO");
+        }
+
+        void OnTabButtonClicked(object sender, EventArgs e) {
+            if((Button)sender == _buttonOnly) {
+                SetActiveTab(false);
+                return;
+            }
+
+            SetActiveTab(true);
+        }
+
+        async Task BuyPremiumCommand() {
+            // Captured before the purchase so the logged and saved price is the one the user saw.
+            var localizedPrice = _selectedProduct.LocalizedPrice;
+
+            // Runs before a new purchase, presumably so an earlier consumable left unacknowledged
+            // does not block the store.
+            await StoragePurchases.EnsureConsumableAcknowledged();
+
+            var result = await IAPService.MakePurchase(_selectedProduct);
+
+            result.Price = localizedPrice;
+            if(result.HasError) {
+                if(result.IsShowError)
+                    await App.AlertAsync(result.ErrorMessage, "Oops!", "OK");
+            } else {
+                // Cache flags are reset only on success, before the purchase is saved, so premium
+                // state is re-read afterwards.
+                ResetCacheFlags();
+
+                // The local record stores whether the server save succeeded.
+                var isSaved = StoragePurchases.SavePurchaseOnServer(result, _selectedProduct, true);
+                StoragePurchases.SavePurchaseInLocalDb(result, _selectedProduct, isSaved);
+
+                if(Device.RuntimePlatform == Device.Android)
+                    await App.AlertAsync("Thank you for purchase!", "Well done!", "You're welcome");
+            }
+
+            var isSuccess = !result.HasError;
+
+            // Every attempt is tracked, failed ones too; the payment state is recorded only on
+            // success and is "Unknown" otherwise.
+            FillTrackingData(_selectedProduct, result, localizedPrice, isSuccess);
+            LogPayment(_trackingData);
+            AC.TrackPayment(_trackingData);
+
+            if(isSuccess) {
+                LearnStorage.UnlockTests();
+                Theme.OnExamBought();
+
+                await Discounts.CancelPreviousVersionNotifications();
+
+                StorageNotifications.EnsureUserSegmentSetForPushes(true);
+
+                // The popup is closed before navigating so the main page is not covered by it.
+                await HideAsync();
+
+                if(_gotoMainOnSuccess)
+                    AppShell.GotoMain("//main/exams", false);
             }
         }
     }

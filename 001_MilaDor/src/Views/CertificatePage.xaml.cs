@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
-using MilaDor.Assets;
 using MilaDor.Models;
 using MilaDor.Services;
 

@@ -7,8 +7,6 @@ namespace MilaDor.Views
     using MilaDor.Services;
     using MilaDor.APIClient;
     using System.Runtime.CompilerServices;
-    using static Tools;
-    using MethodBoundaryAspect.Fody.Attributes;
     using System.Diagnostics.CodeAnalysis;
     using System.ComponentModel;
 

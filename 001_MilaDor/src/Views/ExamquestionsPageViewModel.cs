@@ -1,18 +1,10 @@
 using System;
-using MilaDor.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MilaDor.Core;
 using MvvmHelpers;
 using MilaDor.Models;
 using MilaDor.DAL;
-using Rg.Plugins.Popup.Services;
-using Rg.Plugins.Popup.Pages;
-using MilaDor.CustomControls;
 using MilaDor.APIClient;
-using Plugin.InAppBilling;
-using Microsoft.AppCenter.Analytics;
-using MilaDor.Resources;
 
 namespace MilaDor.Views
 {

@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MilaDor.Services;
 using System.Runtime.CompilerServices;
-using MethodBoundaryAspect.Fody.Attributes;
 
 namespace MilaDor.Views
 {

@@ -1,6 +1,5 @@
 using MilaDor.Models;
 using MilaDor.ViewModels;
-using MethodBoundaryAspect.Fody.Attributes;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Xamarin.Essentials;

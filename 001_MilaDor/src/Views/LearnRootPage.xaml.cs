@@ -1,9 +1,6 @@
-using FFImageLoading;
 using MilaDor.Controls;
 using MilaDor.Models;
 using MilaDor.Services;
-using MilaDor.Views.Authentication;
-using Rg.Plugins.Popup.Services;
 using System;
 using System.ComponentModel;
 using Xamarin.Essentials;

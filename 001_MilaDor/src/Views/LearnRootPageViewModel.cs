@@ -3,17 +3,9 @@ using System.Collections.Generic;
 using MilaDor.ViewModels;
 using MilaDor.Views;
 using Xamarin.Forms;
-using MilaDor.DAL.Constants;
-using MilaDor.ViewModels.Premium;
 using MilaDor.Controls;
-using MilaDor.Utils;
-using MilaDor.DAL.Models;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using MilaDor.Controls.OS_Specific;
-using MilaDor.DAL.Models.Enums;
-using MilaDor.DAL.Utils;
-using Microsoft.AppCenter.Crashes;
 using MilaDor.Services;
 
 namespace MilaDor.Views

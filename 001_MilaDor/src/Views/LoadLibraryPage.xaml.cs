@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using MilaDor.Models;
 using MilaDor.Services;
-using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;
 
 namespace MilaDor.Views

@@ -2,22 +2,18 @@ using MilaDor.DAL;
 using MilaDor.Models;
 using MilaDor.Services;
 using MilaDor.ViewModels;
-using Microsoft.AppCenter.Analytics;
 using System;
 using System.Collections.Generic;
 using MilaDor.APIClient;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
-using Rg.Plugins.Popup.Contracts;
 using System.IO;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Device = Xamarin.Forms.Device;
 using Environment = System.Environment;
 using File = System.IO.File;
-using Xamarin.CommunityToolkit.Helpers;
 using static MilaDor.DAL.MainRepository;
-using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 
 namespace MilaDor.Views

@@ -1,7 +1,6 @@
 using MilaDor.DAL;
 using MilaDor.Services;
 using MilaDor.ViewModels;
-using MethodBoundaryAspect.Fody.Attributes;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;

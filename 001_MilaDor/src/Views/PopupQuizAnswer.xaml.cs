@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using MilaDor.Services;
 using MilaDor.Models;
-using MilaDor.Navigation;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using MilaDor.Enums;
 using MilaDor.Models;
 using Xamarin.Forms;
 

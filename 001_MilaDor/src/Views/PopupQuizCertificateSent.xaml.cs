@@ -1,5 +1,4 @@
 using System;
-using MilaDor.Data;
 using MilaDor.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms.Xaml;

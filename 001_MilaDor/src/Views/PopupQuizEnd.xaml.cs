@@ -76,7 +76,7 @@ namespace MilaDor.Views
 	        await Close();
 	        // Navigates only when the results page reports it was initialised; otherwise the popup
 	        // simply closes.
-	        if (QuizResultsSummary.InitPage(_test, offline: false, reset: false))
+	        if (QuizResultsSummary.InitPage(_test, false, false))
 	        {
 		        AppShell.Goto<QuizResultsSummary>("//main");
 	        }

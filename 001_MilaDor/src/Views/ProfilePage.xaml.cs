@@ -6,7 +6,6 @@ namespace MilaDor.Views
     using MilaDor.Services;
     using MilaDor.Models;
 
-    using Microsoft.AppCenter.Crashes;
 
     using Plugin.StoreReview;
 
@@ -72,7 +71,7 @@ namespace MilaDor.Views
         {
             try
             {
-                await BuyExamPopup.Show(PremiumFeature.Profile, showPremium: true, hideLocked: false);
+                await BuyExamPopup.Show(PremiumFeature.Profile, true, false);
             }
             catch { }
 
@@ -127,7 +126,7 @@ namespace MilaDor.Views
             }
             catch (Exception ex)
             {
-                await App.ErrorAsync("Unable to open app store page", "Oops!", exception: ex);
+                await App.ErrorAsync("Unable to open app store page", "Oops!", ex: ex);
             }
         }
 
@@ -139,7 +138,7 @@ namespace MilaDor.Views
             }
             catch (Exception ex)
             {
-                await App.ErrorAsync("Unable to open app store page", "Oops!", exception: ex);
+                await App.ErrorAsync("Unable to open app store page", "Oops!", ex: ex);
             }
 
         }
@@ -227,13 +226,9 @@ namespace MilaDor.Views
                 PremiumAccess.ResetCacheFlags();
                 StorageUsers.UpdateProfile(
                             email: null,
-                            full_name: null,
+                            fullName: null,
                             password: null,
-                            login_provider: null,
-                            terms_and_conditions: false,
-                            lastvisitdate: null,
-                            device_info: null,
-                            location_info: null
+                            provider: null
                             );
 
                 if (StorageUsers.Me.login_provider != null)
@@ -336,7 +331,7 @@ namespace MilaDor.Views
                 CertificatePage.ViewModel.DeleteCertificateFile();
 
 #pragma warning disable CS4014 
-                Api.Instance.UpdateProfile(StorageUsers.Me.email, StorageUsers.Me.full_name);
+                Api.Instance.UpdateProfile(StorageUsers.Me.email, StorageUsers.Me.full_name, null, null);
 #pragma warning restore CS4014
             }
             catch (Exception ex)
@@ -352,7 +347,7 @@ namespace MilaDor.Views
 
         void BackButton_Clicked(object sender, EventArgs e)
         {
-            AppShell.GotoMain("//main/exams", backButton: false);
+            AppShell.GotoMain("//main/exams", resetTab: false);
         }
 
         void IBackButtonHandler.Back()

@@ -1,11 +1,10 @@
 using System;
 using System.ComponentModel;
 using MilaDor.APIClient;
-using MilaDor.APIClient.UserData;
-using MilaDor.DAL.Repos;
+using MilaDor.Models;
 using MilaDor.Services;
-using MilaDor.Views.ProgressSubPages;
-using Rg.Plugins.Popup.Extensions;
+using MilaDor.ViewModels;
+using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -21,6 +20,78 @@ namespace MilaDor.Views
         /// </summary>
         public static ProgressRootPage Instance { get; private set; }
 
+        /// <summary>
+        /// The view model is static, so its state persists across page instances and every instance
+        /// shares one model.
+        /// </summary>
+        public static ProgressViewModel ViewModel { get; set; } = new ProgressViewModel();
+        
+        
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        protected override void OnAppearing() {
+            base.OnAppearing();
+            // The premium check runs on every appearance so the offer hides as soon as access is
+            // granted elsewhere.
+            ViewModel.IsShowGetPremium = !PremiumAccess.HasPremiumAccess();
+            ViewModel.MainColor = Theme.MainColor;
+            // The stats setters run before the pass count, which is then sent to analytics below,
+            // so TrackProgress reports the freshly calculated total.
+            ViewModel.SetContentStats();
+            ViewModel.SetExamStats();
+            ViewModel.CalculateQuizzesPassed();
+
+            TrackProgress();
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        static void TrackProgress() {
+            AC.TrackProgress(ViewModel.TotalQuizzesPassed, StorageUsers.ActiveExamStr, false);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        static void ButtonLogout_OnClicked(object sender, EventArgs e) {
+            // The status bar is reset to the default before leaving, because the exam picker does
+            // not use this page's theme color.
+            Theme.UpdateStatusBarDefault();
+            AppShell.Goto<ChooseExamPage>(null);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public void UpdateTabsUI(bool isOverall) {
+            ViewModel.IsOverallTabActive = isOverall;
+            ViewModel.IsSectionsTabActive = !isOverall;
+
+            // Despite the names, _buttonOverall is always the "active" local and _buttonPerSection
+            // the "inactive" one; the branch below decides which one gets the filled style.
+            var activeButton = _buttonOverall;
+            var inactiveButton = _buttonPerSection;
+            
+            // Selected tab is filled with the main color and white text, the other is white with
+            // main-color text.
+            if (!isOverall) {
+                inactiveButton.BackgroundColor = inactiveButton.BorderColor = Theme.MainColor;
+                inactiveButton.TextColor = Color.White;
+
+                activeButton.BackgroundColor = activeButton.BorderColor = Color.White;
+                activeButton.TextColor = Theme.MainColor;
+            } else {
+                activeButton.BackgroundColor = activeButton.BorderColor = Theme.MainColor;
+                activeButton.TextColor = Color.White;
+
+                inactiveButton.BackgroundColor = inactiveButton.BorderColor = Color.White;
+                inactiveButton.TextColor = Theme.MainColor;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        void TabButton_OnClicked(object sender, EventArgs e) {
+            // Any sender other than _buttonOverall is treated as the per-section tab.
+            if (sender == _buttonOverall)
+                UpdateTabsUI(true);
+            else
+                UpdateTabsUI(false);
+        }
+
         public ProgressRootPage()
         {
             InitializeComponent();
@@ -31,26 +102,11 @@ namespace MilaDor.Views
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(this.On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
         }
 
-        [HandleExceptionsAlert(true)]
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            // Runs on every appearance, so each return to this page is recorded as a separate
-            // visit.
-            TrackProgress();
-        }
-
-        [HandleExceptions]
-        private void TrackProgress()
-        {
-            ExamsRepository.GetInstance().TrackProgressView();
-        }
-
         [HandleExceptionsAlert]
 
         public static void ChangeExam_Clicked(object sender, EventArgs e)
         {
-            ExamSelectionPopup.ShowUI();
+            ButtonLogout_OnClicked(sender, e);
         }
 
         /// <summary>
@@ -68,44 +124,6 @@ namespace MilaDor.Views
             }
             catch { }
         }
-
-        [HandleExceptionsAlert(true)]
-        public void UpdateTabsUI(bool isOverall)
-        {
-
-            // Both branches clear the content before fading, so the old subpage is never visible
-            // during the 20 ms fade.
-            if (isOverall)
-            {
-                _scroll.Content = null;
-                _buttonOverall.BackgroundColor = (Color)AppStyle.GetColor(AppStyle.ColorType.LightTabsSelected);
-                _buttonPerSection.BackgroundColor = (Color)AppStyle.GetColor(AppStyle.ColorType.TabUnselectedCell);
-                _buttonOverall.TextColor = AppStyle.WhiteColor;
-                _buttonPerSection.TextColor = AppStyle.SectionColors[0];
-                AnimationHelper.FadeIn(20, _scroll, () =>
-                {
-                    // A new subpage is built on every tab switch, so its state is not kept between
-                    // switches.
-                    _scroll.Content = new OverallPage();
-                    AnimationHelper.FadeOut(500, _scroll, () => { });
-                });
-            }
-            else
-            {
-                _scroll.Content = null;
-                _buttonPerSection.BackgroundColor = (Color)AppStyle.GetColor(AppStyle.ColorType.LightTabsSelected);
-                _buttonOverall.BackgroundColor = (Color)AppStyle.GetColor(AppStyle.ColorType.TabUnselectedCell);
-                _buttonOverall.TextColor = AppStyle.SectionColors[0];
-                _buttonPerSection.TextColor = AppStyle.WhiteColor;
-
-                AnimationHelper.FadeIn(20, _scroll, () =>
-                {
-                    _scroll.Content = new PerSectionPage();
-                    AnimationHelper.FadeOut(500, _scroll, () => { });
-                });
-            }
-        }
-
 
         [HandleExceptionsAlert]
         private void TabButton_Clicked(object sender, EventArgs e)

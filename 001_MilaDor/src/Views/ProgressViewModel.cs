@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using MilaDor.Helpers;
 using MilaDor.Models;
 using MilaDor.Services;
 using MilaDor.ViewModels;

@@ -1,7 +1,5 @@
 using MilaDor.Models;
 using MilaDor.Services;
-using MethodBoundaryAspect.Fody.Attributes;
-using Rg.Plugins.Popup.Services;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

@@ -4,7 +4,6 @@ using System.Linq;
 using MilaDor.Models;
 using MilaDor.Services;
 using MilaDor.ViewModels;
-using MethodBoundaryAspect.Fody.Attributes;
 using Xamarin.Forms;
 
 namespace MilaDor.Views

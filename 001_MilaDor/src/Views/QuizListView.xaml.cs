@@ -21,7 +21,7 @@ namespace MilaDor.Views
         public static void InitView()
         {
             // Not awaited; does nothing before any view exists.
-            _ = ViewModel?.Init();
+            ViewModel?.Init();
         }
 
         internal static void OnTestComplete(Category testCategory)
@@ -52,7 +52,7 @@ namespace MilaDor.Views
 
                 AC.TrackStartQuiz(category.TitleAndNumber, StorageUsers.ActiveExamStr);
 
-                StartTestPage.InitPage(category, hasMaterial: true, false);
+                StartTestPage.InitPage(category, true, false);
                 AppShell.Goto<StartTestPage>();
             }
             catch(Exception err)

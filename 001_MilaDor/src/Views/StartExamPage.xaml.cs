@@ -1,10 +1,8 @@
 using MilaDor.DAL;
 using MilaDor.Models;
 using MilaDor.Services;
-using MethodBoundaryAspect.Fody.Attributes;
 using System;
 using System.Linq;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;

@@ -1,4 +1,3 @@
-using MilaDor.ErrorHandling;
 using MilaDor.Models;
 using MilaDor.ViewModels;
 using System.Collections.ObjectModel;

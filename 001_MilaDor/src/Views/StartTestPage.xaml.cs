@@ -1,8 +1,5 @@
-using MilaDor.DAL.MainRepository;
-using MilaDor.Helpers;
 using MilaDor.Models;
 using MilaDor.Services;
-using MethodBoundaryAspect.Fody.Attributes;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
@@ -107,7 +104,7 @@ namespace MilaDor.Views
         {
             try
             {
-                if (await QuestionsPage.InitPage(category: ViewModel.CategoryModel, isCheckCorrectAnswer: ViewModel.IsCheckCorrectAnswer))
+                if (await QuestionsPage.InitPage(cateogry: ViewModel.CategoryModel, isCheckCorrectAnswer: ViewModel.IsCheckCorrectAnswer))
                     AppShell.Goto<QuestionsPage>("//main");
             }
             catch (Exception)

@@ -1,5 +1,4 @@
 using MilaDor.Controls;
-using MilaDor.BusinessLayer;
 using MilaDor.DAL;
 using MilaDor.Models;
 using MilaDor.Services;
@@ -57,13 +56,13 @@ namespace MilaDor.Views
                 // set in XAML.
                 if (width > height)
                 {
-                    _slogan.SetMargin("0, 15%, 0,0");
+                    Sizing.SetMargin(_slogan, "0, 15%, 0,0");
 
                     _labelSlogan1.FontSize = _labelSlogan2.FontSize = 22;
                 }
                 else
                 {
-                    _slogan.SetMargin("0,45%,0,0");
+                    Sizing.SetMargin(_slogan, "0,45%,0,0");
 
                     _labelSlogan1.FontSize = _labelSlogan2.FontSize = 22;
                 }
@@ -124,7 +123,7 @@ namespace MilaDor.Views
                 return "token is empty";
             }
 
-            StorageUsers.UpdateProfile(email: email, token: token, fullName: name, isExternalLogin: true, provider: provider, picureUri: pictureUrl, appleUserId: appleUserId);
+            StorageUsers.UpdateProfile(email: email, token: token, fullName: name, isLoggedIn: true, provider: provider, pictureUrl: pictureUrl, appleUserId: appleUserId);
 
             // Analytics
             AC.SetUserId(email);
@@ -249,7 +248,7 @@ namespace MilaDor.Views
                 {
                     return;
                 }
-                await App.ErrorAsync(ex.Message + "\n\nPlease try to Sign Up with email", exception: ex);
+                await App.ErrorAsync(ex.Message + "\n\nPlease try to Sign Up with email", ex: ex);
             }
             finally
             {

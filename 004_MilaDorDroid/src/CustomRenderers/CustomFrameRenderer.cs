@@ -5,6 +5,8 @@ using MilaDor.Controls;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CustomFrame), typeof(MilaDor.Droid.CustomRenderers.CustomFrameRenderer))]
+
 namespace MilaDor.Droid.CustomRenderers
 {
     /// <summary>

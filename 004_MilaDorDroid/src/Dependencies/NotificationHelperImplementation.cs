@@ -3,6 +3,8 @@ using System.Threading.Tasks;
 using MilaDor.Services;
 using WindowsAzure.Messaging;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MilaDor.Droid.Dependencies.NotificationHelperImplementation))]
+
 namespace MilaDor.Droid.Dependencies
 {
     public class NotificationHelperImplementation : INotificationHelper

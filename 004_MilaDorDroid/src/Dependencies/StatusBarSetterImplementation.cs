@@ -3,6 +3,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Dependency(typeof(MilaDor.Droid.Dependencies.StatusBarSetterImplementation))]
+
 namespace MilaDor.Droid.Dependencies
 {
     /// <summary>

@@ -5,6 +5,8 @@ using Android.Content;
 using Xamarin.Forms;
 using MethodBoundaryAspect.Fody.Attributes;
 
+[assembly: Dependency(typeof(MilaDor.Droid.Dependencies.TextMeterImplementation))]
+
 namespace MilaDor.Droid.Dependencies
 {
     /// <summary>

@@ -83,7 +83,7 @@ namespace MilaDor.Views.Startup {
                 // in. If the user registration step fails, login stops before any server call.
                 if (!string.IsNullOrWhiteSpace(currentEmail) && currentEmail != email) {
                     // User changed email on login page
-                    var changedEmail = await StorageUsers.EnsureOneUserRegistered();
+                    var changedEmail = await StorageUsers.EnsureOneUserRegistered(false);
                     if (!changedEmail) {
                         return false;
                     }
@@ -97,10 +97,10 @@ namespace MilaDor.Views.Startup {
                 // The profile is saved before analytics and OnAppLaunch run. A failure in those
                 // later steps still leaves the user stored as logged in, but the page switch below
                 // is skipped.
-                StorageUsers.UpdateProfile(email: email, password: password, userId: userId, loggedIn: true);
+                StorageUsers.UpdateProfile(email: email, password: password, token: userId, isLoggedIn: true);
                 AC.SetUserId(email);
                 AC.TrackLogin(email);
-                await ApiService.OnAppLaunch();
+                await ApiService.OnAppLaunch(true);
 
                 AppShell.Goto<ChooseExamPage>();
                 return true;
@@ -141,7 +141,7 @@ namespace MilaDor.Views.Startup {
                 var sent = ApiService.SendPassword(email);
                 if (sent) {
                     await App.AlertAsync("Password successfully sent to your email.\r\nPlease check inbox and spam folders of " + email, "Information", "OK");
-                    AC.TrackForgotPassword(email);
+                    AC.TrackForgotPassword(email, true);
                 } else {
                     AC.TrackForgotPassword(email, false);
                 }

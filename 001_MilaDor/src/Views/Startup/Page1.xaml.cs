@@ -1,6 +1,4 @@
 using System;
-using Rg.Plugins.Popup.Services;
-using MilaDor.Views.Dialogs;
 using MilaDor.DAL;
 
 using Xamarin.Forms;

@@ -1,12 +1,11 @@
 using MilaDor.Models;
 using MilaDor.Services;
 using System;
-using System.Diagnostics; using System.Runtime.CompilerServices; using MethodBoundaryAspect.Fody.Attributes;
+using System.Diagnostics; using System.Runtime.CompilerServices;
 using System.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MilaDor.ViewModels;
-using static MilaDor.ViewModels.RegisterPageViewModel;
 
 namespace MilaDor.Views.Startup
 {

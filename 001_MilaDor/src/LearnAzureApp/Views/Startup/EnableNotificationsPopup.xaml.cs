@@ -1,4 +1,3 @@
-using Plugin.StoreReview;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Runtime.CompilerServices;
@@ -12,7 +11,6 @@ using MilaDor.Services;
 using Xamarin.Forms.Xaml;
 using System.Timers;
 using MilaDor.Views;
-using Hourglass = MilaDor.Services.Hourglass;
 using Rg.Plugins.Popup.Pages;
 using LearnAzureApp.Views.Startup;
 using static MilaDor.Utils;
