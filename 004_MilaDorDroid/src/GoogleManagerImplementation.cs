@@ -11,7 +11,7 @@ using MilaDor.Services;
 using Xamarin.Forms;
 using GoogleUser = MilaDor.Services.GoogleUser;
 
-[assembly: Dependency(typeof(MilaDor.Droid.GoogleManagerImplementation))]
+[assembly: Xamarin.Forms.Dependency(typeof(MilaDor.Droid.GoogleManagerImplementation))]
 
 namespace MilaDor.Droid
 {

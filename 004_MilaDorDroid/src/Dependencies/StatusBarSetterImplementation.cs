@@ -3,7 +3,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: Dependency(typeof(MilaDor.Droid.Dependencies.StatusBarSetterImplementation))]
+[assembly: Xamarin.Forms.Dependency(typeof(MilaDor.Droid.Dependencies.StatusBarSetterImplementation))]
 
 namespace MilaDor.Droid.Dependencies
 {

@@ -5,7 +5,7 @@ using Android.Content;
 using Xamarin.Forms;
 using MethodBoundaryAspect.Fody.Attributes;
 
-[assembly: Dependency(typeof(MilaDor.Droid.Dependencies.TextMeterImplementation))]
+[assembly: Xamarin.Forms.Dependency(typeof(MilaDor.Droid.Dependencies.TextMeterImplementation))]
 
 namespace MilaDor.Droid.Dependencies
 {
