@@ -1,0 +1,49 @@
+// J1, the start: the app started the launcher's way (MainActivity through the stand-in host) opens
+// on the page its stored user calls for.
+using System;
+using System.IO;
+using LearnAzureBackend.Requests;
+using MilaDor.APIClient;
+using MilaDor.DAL;
+using MilaDor.Models;
+using MilaDor.Views;
+using Xunit;
+
+namespace MilaDor.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void A_fresh_data_folder_starts_on_the_welcome_page() => AppHarness.Run(app =>
+        {
+            Assert.IsType<WelcomePage>(app.Page);
+            Assert.Contains("[Sign Up with Email]", app.Screen);
+            Assert.True(File.Exists(Path.Combine(app.DataDir, "main.db")));
+            Assert.Null(StorageUsers.Me.email);
+            Assert.Empty(app.Dialogs);
+        });
+
+        [Fact]
+        public void A_stored_logged_in_user_with_a_token_starts_on_the_choose_exam_page()
+        {
+            var dataDir = AppHarness.NewDataDir();
+            AppHarness.Run(app =>
+            {
+                var email = $"u{Guid.NewGuid():N}@mail.test";
+                var api = new Api();
+                api.Init(AppHarness.Backend.ApiUrl);
+                var me = StorageUsers.Me;
+                me.email = email;
+                me.token = api.Register(email, "pw-1", "Test User", new DeviceInfoModel { DeviceId = "dev-1" }, null).Token;
+                me.is_logged_in = true;
+                MainRepository._DB.Update(me);
+            }, dataDir);
+
+            AppHarness.Run(app =>
+            {
+                Assert.IsType<ChooseExamPage>(app.Page);
+                Assert.NotNull(StorageUsers.Me.token);
+            }, dataDir);
+        }
+    }
+}
