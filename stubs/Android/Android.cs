@@ -318,7 +318,7 @@ namespace Android.Widget
             var width = Math.Max(1, widthMeasureSpec & 0x3fffffff);
             var perLine = Math.Max(1, (int)(width / (_size * 0.5f)));
             var lines = Math.Max(1, (_text.Length + perLine - 1) / perLine);
-            MeasuredHeight = (int)Math.Ceiling(lines * _size * 1.2f);
+            MeasuredHeight = (int)Math.Ceiling(lines * _size * 1.2);
         }
     }
 }

@@ -3,10 +3,13 @@
 using System;
 using System.IO;
 using LearnAzureBackend.Requests;
+using Android;
 using MilaDor.APIClient;
 using MilaDor.DAL;
 using MilaDor.Models;
+using MilaDor.Services;
 using MilaDor.Views;
+using Xamarin.Forms;
 using Xunit;
 
 namespace MilaDor.Tests
@@ -21,6 +24,10 @@ namespace MilaDor.Tests
             Assert.True(File.Exists(Path.Combine(app.DataDir, "main.db")));
             Assert.Null(StorageUsers.Me.email);
             Assert.Empty(app.Dialogs);
+            Assert.Equal(Phone.AndroidId, PlatformDelegates.GetDeviceId());
+            Assert.NotNull(PlatformDelegates.GetCurrentCultureInfo());
+            Assert.All(new object[] { DependencyService.Get<IGoogleManager>(), DependencyService.Get<INotificationHelper>(),
+                DependencyService.Get<IStatusBarSetter>(), DependencyService.Get<ITextMeter>() }, Assert.NotNull);
         });
 
         [Fact]
@@ -43,6 +50,7 @@ namespace MilaDor.Tests
             {
                 Assert.IsType<ChooseExamPage>(app.Page);
                 Assert.NotNull(StorageUsers.Me.token);
+                Assert.Empty(app.Dialogs);
             }, dataDir);
         }
     }
