@@ -97,8 +97,8 @@ namespace Xamarin.Essentials
     /// <summary>The stand-in phone's own values.</summary>
     public static class DeviceInfo
     {
-        public static string Model => "Stand-in Phone";
-        public static string Manufacturer => "MilaDor";
+        public static string Model => "Phone";
+        public static string Manufacturer => "Stand-in";
         public static string Name => "stand-in";
         public static string VersionString => "13";
         public static Version Version => new Version(13, 0);
