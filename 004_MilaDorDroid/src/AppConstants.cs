@@ -9,12 +9,12 @@ namespace MilaDor.Droid
     /// </summary>
     class AppConstants
     {
-        public static string NotificationHubName { get; set; }
-        public static string ListenConnectionString { get; set; }
-        public static List<string> SubscriptionTags { get; set; }
-        public static string FCMTemplateBody { get; set; }
+        public static string NotificationHubName { get; set; } = "milador-push";
+        public static string ListenConnectionString { get; set; } = "Endpoint=sb://milador-push.servicebus.example/;SharedAccessKeyName=DefaultListenSharedAccessSignature;SharedAccessKey=";
+        public static List<string> SubscriptionTags { get; set; } = new List<string>();
+        public static string FCMTemplateBody { get; set; } = "{\"data\":{\"message\":\"$(message)\",\"type\":\"$(type)\",\"url\":\"$(url)\"}}";
         public static string APNTemplateBody { get; set; }
-        public static string NotificationChannelName { get; set; }
+        public static string NotificationChannelName { get; set; } = MainActivity.CHANNEL_ID;
 
         /// <summary>
         /// Appends, in order, debug tag, device id, normalized e-mail and user segment; never

@@ -78,6 +78,7 @@ namespace MilaDor.Droid
             var resp = new Services.PlatformDelegates.Locale
             {
                 Country = country?.Trim(),
+                CountryCode = country?.Trim(),
                 Language = Java.Util.Locale.Default.DisplayLanguage
             };
 

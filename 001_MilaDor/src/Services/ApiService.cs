@@ -270,7 +270,7 @@ namespace MilaDor.Services
                 IsSubscription = purchase.IsSubscription,
                 ProductId = productInfo.ProductId,
                 PurchaseResultJson = purchase.PurchaseObject.SafeAsJson(),
-                ProductInfoJson = purchase.PurchaseObject.SafeAsJson(),
+                ProductInfoJson = productInfo.SafeAsJson(),
                 AppVersion = Utils.GetVersionString()
             };
 

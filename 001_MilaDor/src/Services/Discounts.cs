@@ -33,7 +33,7 @@ namespace MilaDor.Services
         }
         internal static string GetDiscountMaxPriceProduct()
         {
-            return "awsany";
+            return IAPService.DefaultProduct;
         }
         internal static int GetDiscountPercent()
         {
@@ -46,7 +46,7 @@ namespace MilaDor.Services
         /// </summary>
         internal static string GetDiscountProduct()
         {
-            return "awsany";
+            return IAPService.DefaultProduct;
         }
         internal static bool HasDiscount()
         {

@@ -34,7 +34,7 @@ namespace MilaDor.Services
 			public bool IsShowError { get; set; }
 			public string ErrorMessage { get; set; }
 			public Exception ErrorException { get; set; }
-			public string Price { get; internal set; }
+			public string Price { get; set; }
 
 			public static PurchaseResult CreateOnSuccess(InAppBillingPurchase purchase, bool wasConsumed)
 			{
@@ -374,11 +374,11 @@ namespace MilaDor.Services
         }
 
         public const string AnyExam = "AWS-ANY";
-        public const string DefaultProduct = "awsany";
+        public static string DefaultProduct => App.IsAWS ? "awsany" : "azany";
 
         static IAPService()
         {
-            FillLearnAwsProducts();
+            if (App.IsAWS) FillLearnAwsProducts(); else FillLearnAzureProducts();
         } 
 	}
 }

@@ -305,7 +305,7 @@ namespace MilaDor.Views
             try {
                 // Only one purchase popup can be open at a time; a second call while one is shown
                 // does nothing.
-                if(_activePopup != null)
+                if(_activePopup != null && PopupNavigation.Instance.PopupStack.Contains(_activePopup))
                     return;
 
                 if(!OfflinePopup.CheckInternet(true))

@@ -364,16 +364,15 @@ namespace MilaDor.Views
         [HandleExceptions]
         public void ReloadNotifications()
         {
-            // Take(20) runs on the store's own order before the sort, so the list holds 20 store
-            // rows sorted newest first, not the 20 newest. ToList materialises the query first.
+            // The 20 newest rows, newest first. ToList materialises the query first.
             Notifications =
                 new ObservableCollection<NotificationItem>(
                     MainRepository
                         .Notifications
                         .ToList()
-                        .Take(20)
                         .Select(n => NotificationItem.FromLocalNotification(n)) //convert to view models
                         .OrderByDescending(n => n.PublishedDate)
+                        .Take(20)
                 );
             
             RaiseNotificationsOnPropertyChanged();
