@@ -63,8 +63,9 @@ namespace MilaDor.Models
             }
         }
 
-        public static string CurrentEmail { get; internal set; }
-        public static string CurrentPassword { get; internal set; }
+        // The login page's autofill: the stored user's credentials.
+        public static string CurrentEmail => Me?.email;
+        public static string CurrentPassword => Me?.password;
 
         /// <summary>
         /// Guarantees a profile row exists on first use of the class. If the table is empty, a
