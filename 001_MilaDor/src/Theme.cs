@@ -345,7 +345,7 @@ namespace MilaDor
 
                 StartTestPage.ViewModel.BulletImage = "bullet_ai900";
 
-                StartExamPage.ViewModel.BadgeImage = examCode == 1900 ? "choose_ai900" : "choose_soa_c02";
+                StartExamPage.ViewModel.BadgeImage = examCode == 60000 ? "choose_soa_c02" : "choose_ai900";
                 ExamQuestionsPage.ViewModel.NextButtonImage = QuestionsPage.ViewModel.NextButtonImage = "next_question_ai900";
                 ExamQuestionsPage.ViewModel.PrevButtonImage = QuestionsPage.ViewModel.PrevButtonImage = "prev_question_ai900";
             }
