@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace MilaDor.Models
@@ -33,10 +35,12 @@ namespace MilaDor.Models
         }
 
         /// <summary>
-        /// A quiz asks one question for each topic of the category.
+        /// A quiz asks one question for each topic of the category; with three topics or fewer it
+        /// is filled up to five from the category's questions (LearnStorage.CreateTest).
         /// </summary>
         [JsonIgnore]
-        public int QuizQuestionsNumber => Topics.Count;
+        public int QuizQuestionsNumber => Topics.Count > 3 ? Topics.Count
+            : Math.Max(Topics.Count, Math.Min(5, Topics.Sum(t => t.Questions.Count)));
 
         [JsonIgnore]
         public int Total => Topics.Count;

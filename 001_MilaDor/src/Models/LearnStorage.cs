@@ -314,7 +314,7 @@ namespace MilaDor.Models
             {
                 category_full_number = category.FullNumber,
                 part = category.PartNumber,
-                passed_date = DateTime.Now.ToString("yyyyMMdd hhmmss"),
+                passed_date = DateTime.Now.ToString("yyyyMMdd HHmmss"),
                 exam_number = StorageUsers.ActiveExam
             };            
 

@@ -30,10 +30,12 @@ namespace MilaDor.Views
             ViewModel.MainColor = Theme.MainColor;
             // Relocked on every init; Share_Clicked refuses to share while this is true.
             ViewModel.IsShareLocked = true;
-            ViewModel.IsBusy = true;
 
             if (!MilaDor.Views.OfflinePopup.CheckInternet(true))
                 return;
+
+            // Busy only while the image is fetched; SetCertificateImage clears it.
+            ViewModel.IsBusy = true;
 
             // Runs on a worker thread, so InitPage returns without waiting for the certificate
             // image.

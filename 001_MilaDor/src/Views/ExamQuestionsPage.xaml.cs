@@ -43,6 +43,7 @@ namespace MilaDor.Views
                 if (isResume)
                 {
                     ViewModel.SecondsLeft = secondsLeft;
+                    ViewModel.UpdateTimerLabel();
                     while (ViewModel.CurrentQuestionNumber < questionNumber && ViewModel.Next()) { }
                 }
                 exam.CurrentQuestionNumber = ViewModel.CurrentQuestionNumber;

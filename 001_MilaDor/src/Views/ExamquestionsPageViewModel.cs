@@ -137,7 +137,7 @@ namespace MilaDor.Views
             return true;
         }
 
-        void UpdateTimerLabel()
+        internal void UpdateTimerLabel()
         {
             TimeSpan t = TimeSpan.FromSeconds(SecondsLeft);
             // Minutes are truncated total minutes, not t.Minutes, so exams of an hour or more

@@ -90,6 +90,7 @@ namespace MilaDor.Views
             }
 
             QuizListView.InitView();
+            ExamsMainView.Init();
         }
 
         void IUIBridge.BlockContent()

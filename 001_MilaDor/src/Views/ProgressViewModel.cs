@@ -302,14 +302,14 @@ namespace MilaDor.Views {
         void SetContentStats_impl() {
             var videosPassed = LearnStorage.Videos.Count( v => v.IsWatched );
             var videosTotal = LearnStorage.Videos.Count();
-            // With no videos, the method returns before the lab stats, so the video and lab values
-            // both keep whatever they held before. The guard also avoids a 0 / 0 NaN.
-            if (videosTotal == 0) return;
-
-            VideosWatched = $"{videosPassed} of {videosTotal}";
-            // For example, 2 of 3 gives 0.666…, shown as "66%".
-            VideosWatchedProgress = ( double ) videosPassed / videosTotal;
-            VideosWatchedPercent = $"{( int )( VideosWatchedProgress * 100 )}%";
+            // With no videos, the video values keep whatever they held before; the guard avoids a
+            // 0 / 0 NaN and leaves the lab stats below to run.
+            if (videosTotal > 0) {
+                VideosWatched = $"{videosPassed} of {videosTotal}";
+                // For example, 2 of 3 gives 0.666…, shown as "66%".
+                VideosWatchedProgress = ( double ) videosPassed / videosTotal;
+                VideosWatchedPercent = $"{( int )( VideosWatchedProgress * 100 )}%";
+            }
 
             var labsPassed = LearnStorage.PracticeLabs.Count( v => v.IsDone );
             var labsTotal = LearnStorage.PracticeLabs.Count();
