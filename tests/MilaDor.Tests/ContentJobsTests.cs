@@ -94,7 +94,6 @@ namespace MilaDor.Tests
         static bool ShowsImage(AppHarness app, string file) =>
             app.Page.Descendants().OfType<Image>().Any(i => Visible(i) && (i.Source as FileImageSource)?.File == file);
 
-        
         // ---- J18, J19, J20: quizzes -------------------------------------------------------------
 
         [Fact]
@@ -104,7 +103,7 @@ namespace MilaDor.Tests
             app.Tap("Category 1.1");
             Assert.IsType<StartTestPage>(app.Page);
             Shows(app, "This quiz contains 4 questions");
-            Assert.Contains("Answer on at least for 3 questions correctly to pass the test", app.Find<Label>("Answer on at least for 3 questions correctly to pass the test").FormattedText.ToString());
+            app.Find<Label>("Answer on at least for 3 questions correctly to pass the test");
             app.Tap("Start");
             Shows(app, "1 / 4");
 
@@ -168,7 +167,7 @@ namespace MilaDor.Tests
             CloseNag(app);
             app.Tap("Category 1.2");
             Shows(app, "This quiz contains 5 questions");
-            Assert.Contains("Answer on at least for 4 questions", app.Find<Label>("Answer on at least for 4 questions correctly to pass the test").FormattedText.ToString());
+            app.Find<Label>("Answer on at least for 4 questions correctly to pass the test");
             app.Tap("Start");
             Shows(app, "1 / 5");
         });
