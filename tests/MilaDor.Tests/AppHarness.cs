@@ -37,6 +37,28 @@ namespace MilaDor.Tests
         static bool IsFreshCopy => AssemblyLoadContext.GetLoadContext(typeof(AppHarness).Assembly) != AssemblyLoadContext.Default;
         static Type DefaultCopy => AssemblyLoadContext.Default.LoadFromAssemblyName(typeof(AppHarness).Assembly.GetName()).GetType(typeof(AppHarness).FullName);
 
+        /// <summary>A data folder holding a user registered on the backend and stored as logged in with
+        /// its token (the app starts there on Choose exam).</summary>
+        public static string WithLoggedInUser()
+        {
+            var dataDir = NewDataDir();
+            Run(StoreLoggedInUser, dataDir);
+            return dataDir;
+        }
+
+        static void StoreLoggedInUser(AppHarness app)
+        {
+            var email = $"u{Guid.NewGuid():N}@mail.test";
+            var api = new MilaDor.APIClient.Api();
+            api.Init(Backend.ApiUrl);
+            var me = MilaDor.Models.StorageUsers.Me;
+            me.email = email;
+            me.full_name = "Test User";
+            me.token = api.Register(email, "pw-1", "Test User", new MilaDor.APIClient.DeviceInfoModel { DeviceId = Phone.AndroidId }, null).Token;
+            me.is_logged_in = true;
+            MilaDor.DAL.MainRepository._DB.Update(me);
+        }
+
         public static string NewDataDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "milador-tests", Guid.NewGuid().ToString("N"))).FullName;
 
         /// <summary>

@@ -25,24 +25,6 @@ namespace MilaDor.Tests
 {
     public class PremiumAndPlatformTests
     {
-        /// <summary>A data folder holding a logged-in user with a backend token (the app starts on Choose exam).</summary>
-        static string WithUser()
-        {
-            var dataDir = AppHarness.NewDataDir();
-            AppHarness.Run(app =>
-            {
-                var email = $"u{Guid.NewGuid():N}@mail.test";
-                var api = new Api();
-                api.Init(AppHarness.Backend.ApiUrl);
-                var me = StorageUsers.Me;
-                me.email = email;
-                me.token = api.Register(email, "pw-1", "Test User", new DeviceInfoModel { DeviceId = "dev-1" }, null).Token;
-                me.is_logged_in = true;
-                MainRepository._DB.Update(me);
-            }, dataDir);
-            return dataDir;
-        }
-
         /// <summary>Choose exam AZ-104 → Next: the library is hidden, so the main tabs open empty.</summary>
         static void ToMainTabs(AppHarness app)
         {
@@ -67,15 +49,7 @@ namespace MilaDor.Tests
                     });
                 section.Categories.Add(category);
             }
-            var storage = typeof(LearnStorage);
-            void Set(string name, object value) => storage.GetProperty(name).SetValue(null, value);
-            LearnStorage.LibraryExamContainer = new LibraryExamContainer { Sections = { section }, Version = "2024-01-01" };
-            Set(nameof(LearnStorage.Sections), LearnStorage.LibraryExamContainer.Sections);
-            Set(nameof(LearnStorage.Categories), section.Categories);
-            Set(nameof(LearnStorage.Topics), section.Categories.SelectMany(c => c.Topics).ToList());
-            Set(nameof(LearnStorage.Questions), LearnStorage.Topics.SelectMany(t => t.Questions).ToList());
-            storage.GetMethod("LockTestsForFreeUser", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            LearnStorage.IsLoaded = true;
+            TestLibrary.Put(new LibraryExamContainer { Sections = { section } });
         }
 
         static InAppBillingImplementation Store => (InAppBillingImplementation)CrossInAppBilling.Current;
@@ -113,7 +87,7 @@ namespace MilaDor.Tests
             Assert.All(LearnStorage.Categories, c => Assert.False(c.IsLocked));
             app.Tap(app.Find<Label>("Category 6"));
             Assert.IsType<StartTestPage>(app.Page);
-        }, WithUser());
+        }, AppHarness.WithLoggedInUser());
 
         [Fact]
         public void J28_An_unpaid_store_answer_stores_nothing_and_offline_shows_the_banner_instead_of_the_popup() => AppHarness.Run(app =>
@@ -148,7 +122,7 @@ namespace MilaDor.Tests
             Assert.DoesNotContain(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack, p => p is BuyExamPopup);
             Assert.Contains("FREE PLAN", Phone.Describe(Shell.Current.CurrentPage));
             Assert.Empty(MainRepository.LocalPurchases.ToList());
-        }, WithUser());
+        }, AppHarness.WithLoggedInUser());
 
         [Fact]
         public void J29_Choosing_an_exam_sends_a_purchase_not_yet_on_the_server_and_marks_it_saved() => AppHarness.Run(app =>
@@ -170,7 +144,7 @@ namespace MilaDor.Tests
             Assert.Equal(("com.learnazure.app.az104", "AZ-104", "$9.99", "t-1"), (sent.ProductId, sent.ExamName, sent.Price, sent.PurchaseToken));
             Assert.True(Assert.Single(MainRepository.LocalPurchases.ToList()).is_saved_on_server);
             Assert.DoesNotContain("FREE PLAN", app.Screen);
-        }, WithUser());
+        }, AppHarness.WithLoggedInUser());
 
         [Fact]
         public void J30_J31_A_push_message_is_shown_stored_and_listed_and_its_tap_marks_it_read_and_opens_its_url() => AppHarness.Run(app =>
@@ -199,12 +173,12 @@ namespace MilaDor.Tests
             Assert.False(MainRepository.Notifications.ToList().Single(n => n.text == "Exam updated").is_new);
             Assert.Contains("[phone] open https://news.example/1", printed.ToString());
             Assert.False(NotificationViewModel.Instance.IsNotificationsVisible);
-        }, WithUser());
+        }, AppHarness.WithLoggedInUser());
 
         [Fact]
         public void J32_A_new_token_is_stored_and_registered_and_the_segment_tags_follow_the_purchases()
         {
-            var dataDir = WithUser();
+            var dataDir = AppHarness.WithLoggedInUser();
             AppHarness.Run(app =>
             {
                 Phone.NewToken("token-1");
@@ -250,7 +224,7 @@ namespace MilaDor.Tests
             Assert.True(heights[0] > 120, $"height {heights[0]}");
             Assert.Equal(heights[0], heights[1]);
             Assert.Equal(heights[0], app.Find<Label>("b) " + new string('x', 300)).HeightRequest);
-        }, WithUser());
+        }, AppHarness.WithLoggedInUser());
 
         [Fact]
         public void The_head_passes_the_looked_up_country_as_a_country_code_too()

@@ -33,18 +33,7 @@ namespace MilaDor.Tests
         [Fact]
         public void A_stored_logged_in_user_with_a_token_starts_on_the_choose_exam_page()
         {
-            var dataDir = AppHarness.NewDataDir();
-            AppHarness.Run(app =>
-            {
-                var email = $"u{Guid.NewGuid():N}@mail.test";
-                var api = new Api();
-                api.Init(AppHarness.Backend.ApiUrl);
-                var me = StorageUsers.Me;
-                me.email = email;
-                me.token = api.Register(email, "pw-1", "Test User", new DeviceInfoModel { DeviceId = "dev-1" }, null).Token;
-                me.is_logged_in = true;
-                MainRepository._DB.Update(me);
-            }, dataDir);
+            var dataDir = AppHarness.WithLoggedInUser();
 
             AppHarness.Run(app =>
             {

@@ -23,25 +23,7 @@ namespace MilaDor.Tests
 
         /// <summary>A user registered on the backend and stored as logged in (first life), then the
         /// job's life on the same data folder, which starts on Choose exam.</summary>
-        public static void Run(Action<AppHarness> life)
-        {
-            var dataDir = AppHarness.NewDataDir();
-            AppHarness.Run(StoreLoggedInUser, dataDir);
-            AppHarness.Run(life, dataDir);
-        }
-
-        static void StoreLoggedInUser(AppHarness app)
-        {
-            var email = $"u{Guid.NewGuid():N}@mail.test";
-            var api = new Api();
-            api.Init(AppHarness.Backend.ApiUrl);
-            var me = StorageUsers.Me;
-            me.email = email;
-            me.full_name = "Test User";
-            me.token = api.Register(email, "pw-1", "Test User", new DeviceInfoModel { DeviceId = Phone.AndroidId }, null).Token;
-            me.is_logged_in = true;
-            MainRepository._DB.Update(me);
-        }
+        public static void Run(Action<AppHarness> life) => AppHarness.Run(life, AppHarness.WithLoggedInUser());
 
         /// <summary>Choose exam → AZ-900 → Next: the load fails as the library is hidden ("Unable to load
         /// exam."); the library is then put in place and the loader passed again to the main tabs.</summary>
