@@ -16,19 +16,6 @@ namespace Rg.Plugins.Popup.Animations
     {
     }
 
-    public class ScaleAnimation : IPopupAnimation
-    {
-        public uint DurationIn { get; set; }
-        public uint DurationOut { get; set; }
-        public Easing EasingIn { get; set; }
-        public Easing EasingOut { get; set; }
-        public bool HasBackgroundAnimation { get; set; }
-        public Enums.MoveAnimationOptions PositionIn { get; set; }
-        public Enums.MoveAnimationOptions PositionOut { get; set; }
-        public double ScaleIn { get; set; }
-        public double ScaleOut { get; set; }
-    }
-
     public class MoveAnimation : IPopupAnimation
     {
         public uint DurationIn { get; set; }
@@ -38,6 +25,12 @@ namespace Rg.Plugins.Popup.Animations
         public bool HasBackgroundAnimation { get; set; }
         public Enums.MoveAnimationOptions PositionIn { get; set; }
         public Enums.MoveAnimationOptions PositionOut { get; set; }
+    }
+
+    public class ScaleAnimation : MoveAnimation
+    {
+        public double ScaleIn { get; set; }
+        public double ScaleOut { get; set; }
     }
 }
 
