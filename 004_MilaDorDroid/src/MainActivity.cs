@@ -103,6 +103,9 @@ namespace MilaDor.Droid
             PlatformDelegates.RegisterDelegate(nameof(GetDeviceId), (obj) => GetDeviceId());
             PlatformDelegates.RegisterDelegate(nameof(GetCurrentCultureInfo), (obj) => GetCurrentCultureInfo());
             PlatformDelegates.RegisterDelegate(nameof(GetLanguageAndCountry), (obj) => GetLanguageAndCountry());
+            PlatformDelegates.RegisterDelegate("ScheduleNotification", (obj) => LocalNotificationReceiver.Schedule((LocalNotificationCenter.NotificationItem)obj));
+            PlatformDelegates.RegisterDelegate("CancelNotification", (obj) => { LocalNotificationReceiver.Cancel((int)obj); return null; });
+            PlatformDelegates.RegisterDelegate("AreNotificationsEnabled", (obj) => NotificationManager.FromContext(activity).AreNotificationsEnabled());
         }
     }
 

@@ -38,6 +38,13 @@ namespace Android.App
         public string[] Actions { get; }
     }
 
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class BroadcastReceiverAttribute : Attribute
+    {
+        public bool Enabled { get; set; }
+        public bool Exported { get; set; }
+    }
+
     public enum Result { Canceled = 0, Ok = -1 }
 
     public class Application
@@ -47,6 +54,11 @@ namespace Android.App
 
     public class Service : Context
     {
+    }
+
+    public abstract class BroadcastReceiver : Context
+    {
+        public abstract void OnReceive(Context context, Intent intent);
     }
 
     public class Activity : Context
@@ -124,6 +136,8 @@ namespace Android.App
         public void CreateNotificationChannel(NotificationChannel channel) =>
             Phone.Print($"notification channel {channel.Id ?? "(null)"}");
 
+        public bool AreNotificationsEnabled() => Phone.NotificationsEnabled;
+
         public void Notify(int id, Notification notification)
         {
             Phone.Notifications.Add(notification);
@@ -137,9 +151,45 @@ namespace Android.App
     public class PendingIntent
     {
         public Intent Intent { get; private set; }
+        /// <summary>Android matches pending intents by request code and target, not by extras.</summary>
+        internal (int, Type) Key { get; private set; }
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-            new PendingIntent { Intent = intent };
+            new PendingIntent { Intent = intent, Key = (requestCode, intent.Type) };
+
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
+            new PendingIntent { Intent = intent, Key = (requestCode, intent.Type) };
+    }
+
+    public enum AlarmType { RtcWakeup = 0 }
+
+    /// <summary>Alarms on the phone's wall clock (Phone.Now): when one goes off, its broadcast
+    /// reaches a new instance of the receiver the intent names, on the main loop.</summary>
+    public class AlarmManager
+    {
+        internal static readonly AlarmManager Instance = new AlarmManager();
+
+        readonly Dictionary<(int, Type), object> _alarms = new Dictionary<(int, Type), object>();
+
+        public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation) => SetRepeating(type, triggerAtMillis, 0, operation);
+
+        public void SetRepeating(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation)
+        {
+            var alarm = _alarms[operation.Key] = new object();
+            var due = DateTimeOffset.FromUnixTimeMilliseconds(triggerAtMillis) - Phone.Now;
+            Phone.Print($"alarm {operation.Key.Item1} set for {DateTimeOffset.FromUnixTimeMilliseconds(triggerAtMillis).ToLocalTime():g}" + (intervalMillis > 0 ? $", every {TimeSpan.FromMilliseconds(intervalMillis)}" : ""));
+            Phone.StartTimer(TimeSpan.FromMilliseconds(intervalMillis), () =>
+            {
+                if (!_alarms.TryGetValue(operation.Key, out var current) || current != alarm)
+                    return false;
+                if (intervalMillis == 0)
+                    _alarms.Remove(operation.Key);
+                ((BroadcastReceiver)Activator.CreateInstance(operation.Intent.Type)).OnReceive(Application.Context, operation.Intent);
+                return intervalMillis > 0;
+            }, due > TimeSpan.Zero ? due : TimeSpan.Zero);
+        }
+
+        public void Cancel(PendingIntent operation) => _alarms.Remove(operation.Key);
     }
 }
 
@@ -148,12 +198,14 @@ namespace Android.Content
     public class Context
     {
         public const string NotificationService = "notification";
+        public const string AlarmService = "alarm";
 
         public virtual Resources Resources { get; } = new Resources();
         public ContentResolver ContentResolver { get; } = new ContentResolver();
         public Context ApplicationContext => App.Application.Context;
 
-        public object GetSystemService(string name) => name == NotificationService ? App.NotificationManager.Instance : null;
+        public object GetSystemService(string name) =>
+            name == NotificationService ? App.NotificationManager.Instance : name == AlarmService ? App.AlarmManager.Instance : null;
     }
 
     public class ContentResolver
@@ -183,6 +235,10 @@ namespace Android.Content
             (_extras ??= new Bundle()).Values[name] = value;
             return this;
         }
+
+        public Intent PutExtra(string name, int value) => PutExtra(name, value.ToString());
+
+        public int GetIntExtra(string name, int defaultValue) => int.TryParse(GetStringExtra(name), out var v) ? v : defaultValue;
 
         public string GetStringExtra(string name) => _extras != null && _extras.Values.TryGetValue(name, out var v) ? v : null;
     }
@@ -372,6 +428,11 @@ namespace Java.Lang
 {
     public class Object
     {
+    }
+
+    public static class JavaSystem
+    {
+        public static long CurrentTimeMillis() => Android.Phone.Now.ToUnixTimeMilliseconds();
     }
 }
 

@@ -1,5 +1,5 @@
-// Stand-in for the phone itself (no Android here): the main-thread loop with its timers on a
-// clock that moves only when the driver says so, the answers a person gives to dialogs, the
+// Stand-in for the phone itself (no Android here): the main-thread loop with its timers and alarms
+// on a clock that moves only when the driver says so, the answers a person gives to dialogs, the
 // Google account the sign-in screen returns, push messages and tokens from Firebase, and what
 // the system keeps (notifications, hub registrations). Whoever drives the app (the launcher, a
 // test) uses this class; the app's code never sees it.
@@ -34,6 +34,9 @@ namespace Android
         public static Thread MainThread { get; private set; }
         /// <summary>The phone's clock for Forms timers: it moves only through Advance.</summary>
         public static TimeSpan Clock { get; private set; }
+        /// <summary>The phone's wall clock: this machine's time moved on by Advance.</summary>
+        public static DateTimeOffset Now => DateTimeOffset.Now + Clock;
+        public static bool NotificationsEnabled { get; set; } = true;
         public static Activity Activity { get; internal set; }
         /// <summary>The account the Google sign-in screen returns; null means the person cancels.</summary>
         public static GoogleSignInAccount GoogleAccount { get; set; }
@@ -54,6 +57,7 @@ namespace Android
             Notifications.Clear();
             HubRegistrations.Clear();
             GoogleAccount = null;
+            NotificationsEnabled = true;
             Activity = null;
             Clock = TimeSpan.Zero;
             App.Application.Context = new Context();
@@ -74,9 +78,9 @@ namespace Android
             _posted.Set();
         }
 
-        internal static void StartTimer(TimeSpan interval, Func<bool> tick)
+        internal static void StartTimer(TimeSpan interval, Func<bool> tick, TimeSpan? first = null)
         {
-            lock (_queue) _timers.Add(new Timer { Due = Clock + interval, Interval = interval, Tick = tick });
+            lock (_queue) _timers.Add(new Timer { Due = Clock + (first ?? interval), Interval = interval, Tick = tick });
             _posted.Set();
         }
 

@@ -448,25 +448,82 @@ namespace MilaDor.Tests
             Assert.IsType<ReminderSetupPopup>(app.Page);
         });
 
+        static int[] PendingIds() => LocalNotificationCenter.Current.GetPendingNotificationList().Result.Select(n => n.NotificationId).OrderBy(id => id).ToArray();
+
         [Fact]
-        public void J12_reminder_period_and_time_are_stored_and_shown_again() => AppHarness.Run(app =>
+        public void J12_reminders_are_stored_shown_on_the_phone_at_their_time_and_repeat()
+        {
+            var dataDir = AppHarness.NewDataDir();
+            AppHarness.Run(app =>
+            {
+                SignUp(app, NewEmail());
+                ChooseExam(app);
+                OpenTab(app, "Learning Content");
+                Assert.Equal(new[] { 1501, 1502, 1503, 1504, 1505 }, PendingIds());
+                app.Tap("Profile");
+                // Reminders need a time of day still ahead today: just before midnight, wait for the new day.
+                while (DateTime.Now.AddMinutes(3).Date != DateTime.Today)
+                    System.Threading.Thread.Sleep(1000);
+                var first = DateTime.Now.AddMinutes(2);
+                first = first.Date + new TimeSpan(first.Hour, first.Minute, 0);
+                app.Tap("Set Reminder");
+                var popup = Assert.IsType<ReminderSetupPopup>(app.Page);
+                popup.Descendants().OfType<Picker>().Single().SelectedIndex = 0;
+                popup.Descendants().OfType<TimePicker>().Single().Time = first.TimeOfDay;
+                app.Tap("Save");
+                Assert.IsType<ProfilePage>(app.Page);
+                Assert.Equal((first.TimeOfDay, 0), (StorageUsers.Me.reminder_time, StorageUsers.Me.reminder_days_interval));
+
+                // Shown again on reopening; saving another time replaces the reminders.
+                app.Tap("Set Reminder");
+                popup = Assert.IsType<ReminderSetupPopup>(app.Page);
+                Assert.Equal("Every Day", popup.Descendants().OfType<Picker>().Single().SelectedItem);
+                Assert.Equal(first.TimeOfDay, popup.Descendants().OfType<TimePicker>().Single().Time);
+                var at = first.AddMinutes(1);
+                popup.Descendants().OfType<TimePicker>().Single().Time = at.TimeOfDay;
+                app.Tap("Save");
+                Assert.Equal(new[] { 100, 101, 1501, 1502, 1503, 1504, 1505 }, PendingIds());
+                Assert.Empty(Phone.Notifications);
+
+                app.Advance(new DateTimeOffset(at) - Phone.Now + TimeSpan.FromSeconds(1));
+                Assert.Equal(2, Phone.Notifications.Count(n => n.Title == "🎓 Learning Reminder"));
+                Assert.Equal($"Tap to pass a quizz and learn something new about {App.TechnologyName}", Phone.Notifications.Last().Text);
+                Assert.DoesNotContain(101, PendingIds());
+
+                // One period later: the repeating 100 shows again, the one-shot 101 does not; the
+                // first motivational notification has had its day.
+                app.Advance(TimeSpan.FromDays(1));
+                Assert.Equal(3, Phone.Notifications.Count(n => n.Title == "🎓 Learning Reminder"));
+                Assert.Contains(Phone.Notifications, n => n.Title == "Keep Learning!");
+                Assert.Equal(new[] { 100, 1502, 1503, 1504, 1505 }, PendingIds());
+            }, dataDir);
+            // A later start keeps what is pending and schedules the motivational days once.
+            AppHarness.Run(app =>
+            {
+                ChooseExam(app);
+                OpenTab(app, "Learning Content");
+                Assert.Equal(new[] { 100, 1501, 1502, 1503, 1504, 1505 }, PendingIds());
+            }, dataDir);
+        }
+
+        [Fact]
+        public void J12_a_reminder_time_already_past_today_first_shows_tomorrow() => AppHarness.Run(app =>
         {
             ToProfile(app, NewEmail());
+            // Just after midnight no time of today is past yet: wait a moment.
+            while (DateTime.Now.AddMinutes(-2).Date != DateTime.Today)
+                System.Threading.Thread.Sleep(1000);
+            var past = DateTime.Now.AddMinutes(-1);
             app.Tap("Set Reminder");
             var popup = Assert.IsType<ReminderSetupPopup>(app.Page);
-            popup.Descendants().OfType<Picker>().Single().SelectedIndex = 4;
-            popup.Descendants().OfType<TimePicker>().Single().Time = new TimeSpan(18, 30, 0);
+            popup.Descendants().OfType<Picker>().Single().SelectedIndex = 0;
+            popup.Descendants().OfType<TimePicker>().Single().Time = new TimeSpan(past.Hour, past.Minute, 0);
             app.Tap("Save");
-            Assert.IsType<ProfilePage>(app.Page);
-            Assert.Equal((new TimeSpan(18, 30, 0), 4), (StorageUsers.Me.reminder_time, StorageUsers.Me.reminder_days_interval));
-
-            app.Tap("Set Reminder");
-            popup = Assert.IsType<ReminderSetupPopup>(app.Page);
-            Assert.Equal("Once a Week", popup.Descendants().OfType<Picker>().Single().SelectedItem);
-            Assert.Equal(new TimeSpan(18, 30, 0), popup.Descendants().OfType<TimePicker>().Single().Time);
-            app.Tap("Later");
-            Assert.IsType<ProfilePage>(app.Page);
-            Assert.Empty(app.Dialogs);
+            Assert.Equal(new[] { 100 }, PendingIds());
+            app.Advance(TimeSpan.FromHours(23));
+            Assert.Empty(Phone.Notifications);
+            app.Advance(TimeSpan.FromHours(1));
+            Assert.Equal("🎓 Learning Reminder", Assert.Single(Phone.Notifications).Title);
         });
 
         [Fact]

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace MilaDor.Services
 {
 	public partial class LocalNotificationCenter
@@ -6,5 +8,12 @@ namespace MilaDor.Services
 		/// One shared instance; internal setter lets this assembly replace it.
 		/// </summary>
 		public static LocalNotificationCenter Current { get; internal set; } = new LocalNotificationCenter();
+
+		/// <summary>
+		/// Preferences key of the pending requests, so they outlive the app's process.
+		/// </summary>
+		const string PendingKey = "pending_local_notifications";
+
+		private List<NotificationItem>? _pending;
 	}
 }

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Xamarin.Essentials;
 
 namespace MilaDor.Services
 {
@@ -25,42 +28,89 @@ namespace MilaDor.Services
 		}
 
 		/// <summary>
-		/// Always reports true without querying the platform, so callers never reach a
-		/// disabled-notifications branch.
+		/// The platform's answer; false when no platform has registered one.
 		/// </summary>
 		async internal Task<bool> AreNotificationsEnabled()
 		{
-			return true;
+			return (bool?)PlatformDelegates.CallDelegate("AreNotificationsEnabled") == true;
 		}
 
 		/// <summary>
-		/// Ignores the ids and returns true for any array, including empty.
+		/// Drops the ids from the pending list and cancels their delivery on the platform.
 		/// </summary>
 		internal bool Cancel(int[] ints)
 		{
+			Pending.RemoveAll(n => ints.Contains(n.NotificationId));
+			SavePending();
+			foreach (int id in ints)
+				PlatformDelegates.CallDelegate("CancelNotification", id);
 			return true;
 		}
 
 		/// <summary>
-		/// A new empty list on every call, so callers may modify it freely.
+		/// A copy of the pending list on every call, so callers may modify it freely.
 		/// </summary>
 		async internal Task<List<NotificationItem>> GetPendingNotificationList()
 		{
-			List<NotificationItem> notification = new List<NotificationItem>();
+			List<NotificationItem> notification = Pending.ToList();
 			return notification;
 		}
 
 		async internal Task<bool> RequestNotificationPermission()
 		{
-			return true;
+			return await AreNotificationsEnabled();
 		}
 
 		/// <summary>
-		/// Returns true without scheduling or displaying anything.
+		/// Keeps the request as pending, replacing one with the same id, and has the platform
+		/// post it at its time (and at each interval when it repeats).
 		/// </summary>
 		async internal Task<bool> Show(NotificationRequest notification)
 		{
-			return true;
+			var item = new NotificationItem
+			{
+				NotificationId = notification.NotificationId,
+				Title = notification.Title,
+				Description = notification.Description,
+				ReturningData = notification.ReturningData,
+				Schedule = notification.Schedule
+			};
+			Pending.RemoveAll(n => n.NotificationId == item.NotificationId);
+			Pending.Add(item);
+			SavePending();
+			return (bool?)PlatformDelegates.CallDelegate("ScheduleNotification", item) == true;
 		}
+
+		/// <summary>
+		/// The platform calls this when it has posted a notification: a one-shot one is no longer pending.
+		/// </summary>
+		public void NotifyNotificationShown(int notificationId)
+		{
+			if (Pending.RemoveAll(n => n.NotificationId == notificationId && n.Schedule.NotifyRepeatInterval == null) > 0)
+				SavePending();
+		}
+
+		private List<NotificationItem> Pending => _pending ??= LoadPending();
+
+		private static List<NotificationItem> LoadPending() =>
+			JsonConvert.DeserializeObject<List<(int id, string title, string description, string data, DateTime? at, TimeSpan? every)>>(Preferences.Get(PendingKey, "[]"))
+				.Select(p => new NotificationItem
+				{
+					NotificationId = p.id,
+					Title = p.title,
+					Description = p.description,
+					ReturningData = p.data,
+					Schedule = new NotificationRequestSchedule
+					{
+						NotifyTime = p.at,
+						NotifyRepeatInterval = p.every,
+						RepeatType = p.every.HasValue ? ReminderService.NotificationRepeat.TimeInterval : ReminderService.NotificationRepeat.No
+					}
+				})
+				.ToList();
+
+		private void SavePending() =>
+			Preferences.Set(PendingKey, JsonConvert.SerializeObject(Pending.Select(n =>
+				(n.NotificationId, n.Title, n.Description, n.ReturningData, (DateTime?)n.Schedule.NotifyTime, n.Schedule.NotifyRepeatInterval))));
 	}
 }
