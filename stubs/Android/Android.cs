@@ -176,8 +176,9 @@ namespace Android.App
         public void SetRepeating(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation)
         {
             var alarm = _alarms[operation.Key] = new object();
-            var due = DateTimeOffset.FromUnixTimeMilliseconds(triggerAtMillis) - Phone.Now;
-            Phone.Print($"alarm {operation.Key.Item1} set for {DateTimeOffset.FromUnixTimeMilliseconds(triggerAtMillis).ToLocalTime():g}" + (intervalMillis > 0 ? $", every {TimeSpan.FromMilliseconds(intervalMillis)}" : ""));
+            var at = DateTimeOffset.FromUnixTimeMilliseconds(triggerAtMillis);
+            var due = at - Phone.Now;
+            Phone.Print($"alarm {operation.Key.Item1} set for {at.ToLocalTime():g}" + (intervalMillis > 0 ? $", every {TimeSpan.FromMilliseconds(intervalMillis)}" : ""));
             Phone.StartTimer(TimeSpan.FromMilliseconds(intervalMillis), () =>
             {
                 if (!_alarms.TryGetValue(operation.Key, out var current) || current != alarm)
