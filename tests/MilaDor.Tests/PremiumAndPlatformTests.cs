@@ -127,7 +127,8 @@ namespace MilaDor.Tests
         [Fact]
         public void J29_Choosing_an_exam_sends_a_purchase_not_yet_on_the_server_and_marks_it_saved() => AppHarness.Run(app =>
         {
-            // A purchase of an earlier life whose save on the server failed.
+            // A purchase of an earlier life already on the server, and one whose save on the server failed.
+            MainRepository._DB.Insert(new MainRepository.DbPurchase { purchase_id = "p-0", exam = "AZ-104", is_saved_on_server = true, was_consumed = true });
             var purchase = new InAppBillingPurchase { Id = "p-1", TransactionIdentifier = "p-1", ProductId = "com.learnazure.app.az104", PurchaseToken = "t-1", State = PurchaseState.Purchased };
             var result = IAPService.PurchaseResult.CreateOnSuccess(purchase, true);
             result.Price = "$9.99";
@@ -142,7 +143,7 @@ namespace MilaDor.Tests
             ToMainTabs(app);
             var sent = Assert.Single(ServerPayments());
             Assert.Equal(("com.learnazure.app.az104", "AZ-104", "$9.99", "t-1"), (sent.ProductId, sent.ExamName, sent.Price, sent.PurchaseToken));
-            Assert.True(Assert.Single(MainRepository.LocalPurchases.ToList()).is_saved_on_server);
+            Assert.All(MainRepository.LocalPurchases.ToList(), p => Assert.True(p.is_saved_on_server));
             Assert.DoesNotContain("FREE PLAN", app.Screen);
         }, AppHarness.WithLoggedInUser());
 

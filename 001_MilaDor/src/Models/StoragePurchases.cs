@@ -117,8 +117,7 @@ namespace MilaDor.Models
             var success = SavePurchaseOnServer(purchaseResult, productInfo, false);
             if (success)
             {
-                // Marks the first purchase for this exam by exam name; that may be a different row
-                // from the one just sent if several exist.
+                // Marks the first unsynced purchase for this exam, the row just sent.
                 SetPurchaseSavedOnServer(examName);
                 Logger.Log("EnsurePaymentSavedOnServer - done");
             }
@@ -127,7 +126,7 @@ namespace MilaDor.Models
         [HandleExceptionsAlert(true)]
         internal static void SetPurchaseSavedOnServer(string activeExam)
         {
-            var localPurchase = MainRepository.LocalPurchases.FirstOrDefault(p => p.exam == activeExam);
+            var localPurchase = MainRepository.LocalPurchases.FirstOrDefault(p => p.exam == activeExam && p.is_saved_on_server == false);
             if (localPurchase == null)
             {
                 throw new Exception($"{activeExam} purchase not found in local database. Try to restart the app to pull purchases from server.");
