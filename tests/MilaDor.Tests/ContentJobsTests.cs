@@ -500,6 +500,8 @@ namespace MilaDor.Tests
         {
             TestLibrary.OpenMainTabs(app);
             BuyPremium(app);
+            // An attempt on another exam is numbered apart.
+            _DB.Insert(new DbExamAttempt { name = "AZ-104", attempt_number = 1, is_complete = true });
             StartExam(app, "Easy");
             var first = QuestionOnScreen(app);
             AnswerExam(app, n => true, stopAfter: 3);
@@ -524,6 +526,12 @@ namespace MilaDor.Tests
             Shows(app, "84:55");
             app.Advance(TimeSpan.FromSeconds(2));
             Shows(app, "84:53");
+            // A quick pause and resume leaves one timer running.
+            app.Answer("Pause exam");
+            TapImage(app, "close_white");
+            app.Tap("Exam attempt #1");
+            app.Advance(TimeSpan.FromSeconds(2));
+            Shows(app, "84:51");
             TapImage(app, "prev_question");
             TapImage(app, "prev_question");
             TapImage(app, "prev_question");
@@ -552,7 +560,7 @@ namespace MilaDor.Tests
             StartExam(app, "Easy");
             app.Answer("Discard exam");
             TapImage(app, "close_white");
-            Assert.Single(LocalExamAttempts);
+            Assert.Single(LocalExamAttempts, a => a.name == "AZ-900");
             ShowsNot(app, "Exam attempt #2");
         });
 
@@ -679,6 +687,13 @@ namespace MilaDor.Tests
             TapTab(app, "My Progress");
             Shows(app, "Practice labs done");
             Shows(app, "Label: 2 of 4");
+
+            // A library without sections shows no quiz progress.
+            TestLibrary.Put(new LibraryExamContainer());
+            TapTab(app, "Knowledge Check");
+            TapTab(app, "My Progress");
+            Shows(app, "Label: 0 of 0");
+            Assert.Equal(0, app.Page.Descendants().OfType<ProgressBar>().First().Progress);
         });
     }
 }

@@ -104,7 +104,7 @@ namespace MilaDor.Services
         {
             var attempt = new DbExamAttempt
             {
-                attempt_number = LocalExamAttempts.Count() + 1,
+                attempt_number = LocalExamAttempts.Where(ea => ea.name == model.Name).Count() + 1,
                 start_time = DateTime.Now,
                 name = model.Name,
                 duration_in_minutes = model.ExamDurationMinutes,
@@ -188,7 +188,7 @@ namespace MilaDor.Services
 
         internal static int GetCompletePracticeMode()
         {
-            return GetExamStats(e => e.is_complete);
+            return GetExamStats(e => e.is_complete && e.is_practice_mode);
         }
 
         #endregion Attempts and stats

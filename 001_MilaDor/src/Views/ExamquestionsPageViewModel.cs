@@ -85,11 +85,14 @@ namespace MilaDor.Views
             }
         }
 
+        int _timerRun;
+
         public void StartTimer()
         {
             IsTimerActive = true;
 
-            Device.StartTimer(TimeSpan.FromSeconds(1), TimerTickHandler);
+            var run = ++_timerRun;
+            Device.StartTimer(TimeSpan.FromSeconds(1), () => run == _timerRun && TimerTickHandler());
         }
 
         /// <summary>
@@ -113,8 +116,8 @@ namespace MilaDor.Views
 
 
         /// <summary>
-        /// Runs once a second on the Device timer. Returning false ends that timer for good, so
-        /// StopTimer takes effect only at the next tick, and a later StartTimer makes a new timer.
+        /// Runs once a second on the Device timer. Returning false ends that timer for good; a
+        /// later StartTimer makes a new timer, and the one it replaces ends at its next tick.
         /// </summary>
         private bool TimerTickHandler()
         {

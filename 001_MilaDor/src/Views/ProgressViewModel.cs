@@ -272,8 +272,8 @@ namespace MilaDor.Views {
                 // loop finishes.
                 var ( passed, total ) = GetQuizzesPassed( i );
                 var status = $"{passed} of {total} quizzes passed";
-                // A section with no categories gives 0 / 0, so its progress is NaN.
-                var progress = ( double ) passed / total;
+                // A section with no categories has a progress of 0.
+                var progress = total == 0 ? 0 : ( double ) passed / total;
                 // For example, 3 of 4 categories passed gives a status of "3 of 4 quizzes passed"
                 // and a progress of 0.75.
                 list[i] = new ProgressLabels( LearnStorage.Sections[i].TitleAndNumber, status, progress );
@@ -282,8 +282,8 @@ namespace MilaDor.Views {
             // A new list is assigned each time so the reference check in the setter sees a change.
             QuizzesProgress = list;
             TotalQuizzesPassed = $"{totalPassed} of {totalTests}";
-            // With no sections, or only empty ones, this is 0 / 0 and yields NaN.
-            TotalQuizzesPassedProgress = ( double ) totalPassed / totalTests;
+            // With no sections, or only empty ones, this is 0.
+            TotalQuizzesPassedProgress = totalTests == 0 ? 0 : ( double ) totalPassed / totalTests;
             // This reads the property set just above, so it must follow that assignment. For
             // example, 5 of 8 gives 0.625 and "62%".
             TotalQuizzesPassedPercent = $"{( int )( TotalQuizzesPassedProgress * 100 )}%";
