@@ -39,7 +39,7 @@ namespace MilaDor.Services
         {
             try
             {
-                if (File.Exists(filePath))
+                if (File.Exists(filePath) && new FileInfo(filePath).Length > 0)
                 {
                     return filePath;
                 }
@@ -55,7 +55,7 @@ namespace MilaDor.Services
                 if (type == "image")
                 {
                     try
-                    { File.Create(filePath); }
+                    { File.Create(filePath).Dispose(); }
                     catch
                     { }
                     return "empty";
@@ -75,7 +75,15 @@ namespace MilaDor.Services
             {
                 filePath = UrlToFilePath(url);
                 filePath = SafeDownloadFile(url, filePath, type);
-                _DB.Insert(new DbCacheFile { url = url, file_path = filePath, type = type });
+                if (filePath == "empty")
+                    return filePath;
+                if (cacheFile is null)
+                    _DB.Insert(new DbCacheFile { url = url, file_path = filePath, type = type });
+                else
+                {
+                    cacheFile.file_path = filePath;
+                    _DB.Update(cacheFile);
+                }
             }
             else if (!File.Exists(filePath))
             {
@@ -199,7 +207,7 @@ namespace MilaDor.Services
                 {
                     try
                     {
-                        if (textOnly && cf.type != "text") continue;
+                        if (cf.is_downloaded_by_user || (textOnly && cf.type != "text")) continue;
                         File.Delete(cf.file_path);
                     }
                     catch { }
