@@ -364,15 +364,15 @@ namespace MilaDor.Views
         [HandleExceptions]
         public void ReloadNotifications()
         {
-            // The 20 newest rows, newest first. ToList materialises the query first.
+            // The 20 newest rows, newest first; the store sorts and limits before they are read.
             Notifications =
                 new ObservableCollection<NotificationItem>(
                     MainRepository
                         .Notifications
+                        .OrderByDescending(n => n.published_date)
+                        .Take(20)
                         .ToList()
                         .Select(n => NotificationItem.FromLocalNotification(n)) //convert to view models
-                        .OrderByDescending(n => n.PublishedDate)
-                        .Take(20)
                 );
             
             RaiseNotificationsOnPropertyChanged();
