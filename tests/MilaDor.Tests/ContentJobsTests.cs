@@ -556,8 +556,11 @@ namespace MilaDor.Tests
             app.Tap("Done");
             app.Tap("Done");
 
-            // A discarded attempt is gone.
-            StartExam(app, "Easy");
+            // The next attempt is this exam's second; a discarded attempt is gone.
+            TapTab(app, "Knowledge Check");
+            app.Tap("Start New Exam");
+            Shows(app, "Attempt #2");
+            app.Tap("Start Exam");
             app.Answer("Discard exam");
             TapImage(app, "close_white");
             Assert.Single(LocalExamAttempts, a => a.name == "AZ-900");

@@ -37,8 +37,8 @@ namespace MilaDor.Views
             ViewModel.IsCheckCorrectAnswer = StorageUsers.Me?.is_check_correct_answer == true;
 
             ViewModel.Title = $"{StorageUsers.ActiveExamStr} exam simulation";
-            // Counts past local attempts, so with 3 stored attempts this shows "Attempt #4".
-            ViewModel.AttemptStr = $"Attempt #{MainRepository.LocalExamAttempts.Count() + 1}";
+            // Counts past local attempts of this exam, so with 3 stored attempts this shows "Attempt #4".
+            ViewModel.AttemptStr = $"Attempt #{MainRepository.LocalExamAttempts.Where(ea => ea.name == StorageUsers.ActiveExamStr).Count() + 1}";
             ViewModel.DateStr = DateTime.Now.ToString("yyyy-MM-dd") ?? "";
 
             ViewModel.SectionTitles.Clear();
