@@ -51,8 +51,9 @@ namespace MilaDor.Views {
 			}
 		}
 
-		public static async Task InitActiveExam(string examCodeName)
+		public static async Task<bool> InitActiveExam(string examCodeName)
 		{
+			var wasBusy = ViewModel.IsBusy;
 			try {
 				// Backend sync runs only on the first choice after launch; later calls just switch
 				// the active exam and theme.
@@ -67,11 +68,13 @@ namespace MilaDor.Views {
 
 				AC.TrackChooseExam(examCodeName);
 				LearnStorage.IsLoaded = false;
+				return true;
 			} catch (Exception ex) {
 				await App.ErrorAsync($"Unable to initialize choose exam page - {ex.Message}",
 				                     "Oops!", "OK", ex);
+				return false;
 			} finally {
-				ViewModel.IsBusy = false;
+				ViewModel.IsBusy = wasBusy;
 			}
 		}
 
@@ -97,7 +100,7 @@ namespace MilaDor.Views {
 				var activeExam = ViewModel.Exams.FirstOrDefault(ex => ex.IsSelected);
 				if(activeExam == null) return;
 
-				await InitActiveExam(activeExam.CodeName);
+				if (!await InitActiveExam(activeExam.CodeName)) return;
 				await Task.Run(() => { StoragePurchases.EnsurePaymentSavedOnServer(activeExam.CodeName); });
 
 				// On iOS the permission popup is shown at most once per page instance; that tap

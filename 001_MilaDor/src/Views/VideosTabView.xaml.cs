@@ -20,7 +20,7 @@ namespace MilaDor.Views
 			InitializeComponent();
 			this.BindingContext = ViewModel; // on ContentView level to use ViewModel in the app
             // Shows the loading grid and hides the list until InitView assigns the videos.
-            ViewModel.IsBusy = true;
+            ViewModel.IsBusy = ViewModel.Videos != LearnStorage.Videos;
         }
 
         [HandleExceptionsAlert]
