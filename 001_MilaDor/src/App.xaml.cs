@@ -155,7 +155,7 @@ namespace MilaDor
                 else if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
                     return "YOUR_AWS_IOS_APP_ID";
                 else
-                    return "https://learnazure.example";
+                    return "https://learnaws.example";
             }
             else
             {

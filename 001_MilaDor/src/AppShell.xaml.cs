@@ -210,7 +210,7 @@ namespace MilaDor
             }
         }
 
-        public static void GotoQuizzes()
+        public static async void GotoQuizzes()
         {
             try
             {
@@ -226,7 +226,7 @@ namespace MilaDor
                 else
                 {
                     EnsureShellCreated();
-                    Shell.Current.GoToAsync("//main/tab/quizzes");
+                    await Shell.Current.GoToAsync("//main/tab/quizzes");
                 }
             }
             catch (Exception e)

@@ -46,9 +46,9 @@ namespace MilaDor.Controls
                 if (!PremiumAccess.HasPremiumAccess())
                     await BuyExamPopup.Show(PremiumFeature.Profile, false, true);
             }
-            catch
+            catch (Exception ex)
             {
-
+                Logger.Error(ex, nameof(Premium_Tapped));
             }
         }
     }

@@ -189,7 +189,7 @@ namespace MilaDor.Services
                 return (-1, -1);
             }
 
-            double[] sizes = new double[2];
+            double[] sizes = { -1, -1 };
 
             for (int i = 0; i < parts.Length; i++)
             {
@@ -228,7 +228,7 @@ namespace MilaDor.Services
 
         /// <summary>
         /// "width,height" in design units, scaled by ScaleX and ScaleY. A missing second part
-        /// leaves height at 0, not -1.
+        /// leaves height at -1 (unset).
         /// </summary>
         private static (double, double) ParseSizeRelative(string value)
         {
@@ -238,10 +238,10 @@ namespace MilaDor.Services
             for (int i = 0; i < parts.Length; i++)
             {
                 var part = parts[i].Trim();
-                double size = 0;
+                double size = -1;
                 try
                 {
-                    // A part that fails to parse is reported in an alert and then treated as 0.
+                    // A part that fails to parse is reported in an alert and then treated as -1.
                     size = double.Parse(part, CultureInfo.InvariantCulture);
                 }
                 catch (Exception ex)

@@ -41,9 +41,9 @@ namespace MilaDor.Views
 
         public bool CheckInternetAccess()
 		{
-            // Reset first so every case except Internet reports disconnected. The setter notifies
-            // only when the value actually changes.
-            IsConnected = false;
+            // Every case except Internet reports disconnected. The setter notifies only when the
+            // value actually changes.
+            IsConnected = Connectivity.NetworkAccess == NetworkAccess.Internet;
 
             switch (Connectivity.NetworkAccess)
 			{

@@ -75,11 +75,11 @@ namespace MilaDor.Views
 
         private async void GiveFeedback_Tapped(object sender, EventArgs e)
         {
+            if (_viewModel.IsBusy)
+                return;
+
             try
             {
-                if (_viewModel.IsBusy)
-                    return;
-
                 // Cancel, or text that is empty or only whitespace, ends the flow without sending.
                 // Input is limited to 255 characters.
                 string result = await this.DisplayPromptAsync("Question Feedback", "Please provide any additional info about correct answer or question. All related data about question will be added to your feedback automatically.", "Send", "Cancel", null, 255, null, "");

@@ -45,10 +45,7 @@ namespace MilaDor.Views
 
         public string Explanation => Question.Explanation;
 
-        /// <summary>
-        /// HasExplanation and NoExplanation differ on whitespace-only text, where both are true.
-        /// </summary>
-        public bool HasExplanation => !string.IsNullOrEmpty(Question.Explanation);
+        public bool HasExplanation => !string.IsNullOrWhiteSpace(Question.Explanation);
 
         public bool NoExplanation => string.IsNullOrWhiteSpace(Question.Explanation);
 

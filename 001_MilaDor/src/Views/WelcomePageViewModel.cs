@@ -95,7 +95,7 @@ namespace MilaDor.Views
 
         public string Header => App.IsAWS ? "All-in-one solution to improve AWS " : "All-in-one solution to improve Azure ";
 
-        private string _currentImageSize = "35.52%, 17.91%";
+        private string _currentImageSize = "-1, -1";
         public string CurrentImageSize
         {
             get => _currentImageSize;

@@ -74,8 +74,7 @@ namespace MilaDor.Views.Startup
             }
             catch (Exception ex)
             {
-                // Failures are only logged; no alert is shown here.
-                Logger.Error("Unable to register user", ex);
+                App.Error($"Unable to register user - {ex.Message}", "Oops!", "OK", ex);
             }
             finally
             {
