@@ -88,8 +88,9 @@ namespace MilaDor.Droid
         public static System.Globalization.CultureInfo GetCurrentCultureInfo()
         {
             var androidLocale = Java.Util.Locale.Default; // user's preferred locale
-            // Java locales use underscores, such as "en_US", while CultureInfo expects "en-US".
-            var netLanguage = androidLocale.ToString().Replace("_", "-"); // no underscores
+            // The BCP 47 tag, such as "en-US" or "sr-Latn-RS", is what CultureInfo expects; Java's
+            // ToString form uses underscores and adds script and variant suffixes.
+            var netLanguage = androidLocale.ToLanguageTag();
             return new System.Globalization.CultureInfo(netLanguage);
         }
 

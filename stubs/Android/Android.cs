@@ -439,14 +439,28 @@ namespace Java.Lang
 
 namespace Java.Util
 {
-    /// <summary>The stand-in phone's locale: US English.</summary>
+    /// <summary>The stand-in phone's locale: US English unless the driver sets another (a script
+    /// as in "sr_RS_#Latn").</summary>
     public class Locale
     {
-        public static Locale Default { get; } = new Locale();
+        readonly string _language, _country, _script;
+
+        public Locale(string language, string country, string script = "")
+        {
+            _language = language;
+            _country = country;
+            _script = script;
+        }
+
+        public static Locale Default { get; set; } = new Locale("en", "US");
 
         public string DisplayLanguage => "English";
 
-        public override string ToString() => "en_US";
+        /// <summary>Java's form: language_COUNTRY, then _#Script when there is one.</summary>
+        public override string ToString() => _language + "_" + _country + (_script != "" ? "_#" + _script : "");
+
+        /// <summary>The BCP 47 form: language-Script-COUNTRY.</summary>
+        public string ToLanguageTag() => _language + (_script != "" ? "-" + _script : "") + "-" + _country;
     }
 }
 

@@ -31,6 +31,13 @@ namespace MilaDor.Tests
         });
 
         [Fact]
+        public void A_phone_set_to_a_locale_with_a_script_gives_its_culture() => AppHarness.Run(app =>
+        {
+            Java.Util.Locale.Default = new Java.Util.Locale("sr", "RS", "Latn");
+            Assert.Equal("sr-Latn-RS", PlatformDelegates.GetCurrentCultureInfo()?.Name);
+        });
+
+        [Fact]
         public void A_stored_logged_in_user_with_a_token_starts_on_the_choose_exam_page()
         {
             var dataDir = AppHarness.WithLoggedInUser();
