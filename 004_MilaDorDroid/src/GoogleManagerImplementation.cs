@@ -80,13 +80,13 @@ namespace MilaDor.Droid
                 if (_googleApiClient == null)
                 {
                     // With no earlier login in this process, a fresh client is built and
-                    // connected; Connect returns before the connection exists, so the IsConnected
-                    // check below usually ends here without signing out.
+                    // connected; BlockingConnect returns once the connection exists (it must run
+                    // off the main thread), so the sign-out below can use it.
                     _googleApiClient = new GoogleApiClient.Builder(_context)
                     .AddApi(Auth.GOOGLE_SIGN_IN_API)
                     .Build();
 
-                    _googleApiClient.Connect();
+                    _googleApiClient.BlockingConnect();
                 }
 
                 if (!_googleApiClient.IsConnected)

@@ -56,6 +56,15 @@ namespace Android.Gms.Common.Apis
             _callbacks?.OnConnected(null);
         });
 
+        /// <summary>Connects before it returns; Play services refuse this on the main thread.</summary>
+        public ConnectionResult BlockingConnect()
+        {
+            if (System.Threading.Thread.CurrentThread == Phone.MainThread)
+                throw new System.InvalidOperationException("blockingConnect must not be called on the UI thread");
+            IsConnected = true;
+            return new ConnectionResult();
+        }
+
         public void Disconnect() => IsConnected = false;
 
         public interface IConnectionCallbacks

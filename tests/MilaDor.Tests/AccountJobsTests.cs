@@ -265,6 +265,29 @@ namespace MilaDor.Tests
         });
 
         [Fact]
+        public void J6_logging_out_in_a_later_process_signs_out_of_google()
+        {
+            var dataDir = AppHarness.NewDataDir();
+            AppHarness.Run(app =>
+            {
+                Phone.GoogleAccount = new GoogleSignInAccount { Email = NewEmail(), DisplayName = "Google User" };
+                app.Tap("Continue with Google");
+                Assert.IsType<ChooseExamPage>(app.Page);
+            }, dataDir);
+
+            AppHarness.Run(app =>
+            {
+                var printed = new StringWriter();
+                Phone.Out = printed;
+                // Off the main thread, as the Profile page's (debug) Logout calls it.
+                var logout = new System.Threading.Thread(() => DependencyService.Get<IGoogleManager>().LogoutFromGoogle());
+                logout.Start();
+                logout.Join();
+                Assert.Contains("[phone] google sign-out", printed.ToString());
+            }, dataDir);
+        }
+
+        [Fact]
         public void J7_sync_on_launch_brings_the_server_profile_payments_and_exam_versions() => AppHarness.Run(app =>
         {
             var email = AccountOnServer(name: "Synced User");
