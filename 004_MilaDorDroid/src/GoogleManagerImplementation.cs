@@ -26,14 +26,15 @@ namespace MilaDor.Droid
         GoogleApiClient.IOnConnectionFailedListener
     {
         /// <summary>
-        /// Static, so every instance shares one client; each LoginWithGoogle call replaces it.
+        /// Static, so every instance shares one client; each LoginWithGoogle call disconnects and
+        /// replaces it.
         /// </summary>
         private static GoogleApiClient _googleApiClient { get; set; }
         public static GoogleManagerImplementation Instance { get; private set; }
 
         /// <summary>
-        /// Receives either a user with an empty message, or null with an error text; it is never
-        /// cleared after a call.
+        /// Receives either a user with an empty message, or null with an error text; the sign-in
+        /// result clears it.
         /// </summary>
         public Action<GoogleUser, string> _onLoginComplete;
         private Context _context;
@@ -52,6 +53,8 @@ namespace MilaDor.Droid
             var gso = new GoogleSignInOptions.Builder(GoogleSignInOptions.DefaultSignIn)
                     .RequestEmail()
                     .Build();
+
+            _googleApiClient?.Disconnect();
 
             // Built on the application context, but the sign-in intent below is started from the
             // activity, so _context must be an Activity or the cast throws.
@@ -107,11 +110,14 @@ namespace MilaDor.Droid
         [HandleExceptionsAlert]
         public void OnAuthCompleted(GoogleSignInResult result)
         {
+            // Taken once, so a later suspended or failed connection reports nothing for this login.
+            var onLoginComplete = _onLoginComplete;
+            _onLoginComplete = null;
             if (result.IsSuccess)
             {
                 GoogleSignInAccount acct = result.SignInAccount;
 
-                _onLoginComplete?.Invoke(new GoogleUser
+                onLoginComplete?.Invoke(new GoogleUser
                 {
                     Name = acct.DisplayName,
                     Email = acct.Email,
@@ -125,7 +131,7 @@ namespace MilaDor.Droid
             if(!string.IsNullOrEmpty(status))
                 message += Environment.NewLine + Environment.NewLine + status;
 
-            _onLoginComplete?.Invoke(null, message);
+            onLoginComplete?.Invoke(null, message);
         }
 
         public void OnConnected(Bundle connectionHint)
