@@ -38,8 +38,9 @@ namespace MilaDor.Droid
             try
             {
                 var Hub = new WindowsAzure.Messaging.NotificationHub(AppConstants.NotificationHubName, AppConstants.ListenConnectionString, this);
-                // Tags are appended to the shared SubscriptionTags list, so a second registration
-                // in one process repeats them.
+                // The shared SubscriptionTags list is emptied first, so each registration carries
+                // only the current tags.
+                AppConstants.SubscriptionTags.Clear();
                 AppConstants.FillNotificationSubscriptionTags((s) => Logger.Log(s));
                 var t = Hub.Register(token, AppConstants.SubscriptionTags.ToArray()); //token - device id from onNewToken
                 var t2 = t.PNSHandle;
