@@ -15,6 +15,7 @@ namespace MilaDor.Droid.Dependencies
     public class TextMeterImplementation : ITextMeter
     {
         private Typeface textTypeface;
+        private string textTypefaceName;
 
         public double MeasureTextSize(string text, double width, double fontSize, string fontName = null)
         {
@@ -39,11 +40,12 @@ namespace MilaDor.Droid.Dependencies
             if (fontName == null)
                 return Typeface.Default;
 
-            // Only the first non-null fontName is cached; later calls with a different name still
-            // get the first typeface.
-            if (textTypeface == null)
+            // The typeface of the last non-null fontName is cached; a different name creates its
+            // own.
+            if (textTypeface == null || textTypefaceName != fontName)
             {
                 textTypeface = Typeface.Create(fontName, TypefaceStyle.Normal);
+                textTypefaceName = fontName;
             }
 
             return textTypeface;
