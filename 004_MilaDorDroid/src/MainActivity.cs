@@ -246,7 +246,7 @@ namespace MilaDor.Droid
             try
             {
                 // Push payload fields are read only when the intent carries extras; a missing key
-                // gives null, and failures here are ignored.
+                // gives null, and failures here are logged.
                 if (intent.Extras != null)
                 {
                     string message = intent.GetStringExtra("message");
@@ -256,8 +256,9 @@ namespace MilaDor.Droid
                     App.AddAndroidNotificationPayload(message, type, url, true);
                 }
             }
-            catch
+            catch (Exception pex)
             {
+                Logger.Error("OnNewIntent: push payload error", pex);
             }
 
             base.OnNewIntent(intent);
