@@ -26,14 +26,15 @@ namespace MilaDor.Droid
         GoogleApiClient.IOnConnectionFailedListener
     {
         /// <summary>
-        /// Static, so every instance shares one client; each LoginWithGoogle call replaces it.
+        /// Static, so every instance shares one client; each LoginWithGoogle call disconnects and
+        /// replaces it.
         /// </summary>
         private static GoogleApiClient _googleApiClient { get; set; }
         public static GoogleManagerImplementation Instance { get; private set; }
 
         /// <summary>
-        /// Receives either a user with an empty message, or null with an error text; it is never
-        /// cleared after a call.
+        /// Receives either a user with an empty message, or null with an error text; the sign-in
+        /// result clears it.
         /// </summary>
         public Action<GoogleUser, string> _onLoginComplete;
         private Context _context;
@@ -52,6 +53,8 @@ namespace MilaDor.Droid
             var gso = new GoogleSignInOptions.Builder(GoogleSignInOptions.DefaultSignIn)
                     .RequestEmail()
                     .Build();
+
+            _googleApiClient?.Disconnect();
 
             // Built on the application context, but the sign-in intent below is started from the
             // activity, so _context must be an Activity or the cast throws.
@@ -80,13 +83,13 @@ namespace MilaDor.Droid
                 if (_googleApiClient == null)
                 {
                     // With no earlier login in this process, a fresh client is built and
-                    // connected; Connect returns before the connection exists, so the IsConnected
-                    // check below usually ends here without signing out.
+                    // connected; BlockingConnect returns once the connection exists (it must run
+                    // off the main thread), so the sign-out below can use it.
                     _googleApiClient = new GoogleApiClient.Builder(_context)
                     .AddApi(Auth.GOOGLE_SIGN_IN_API)
                     .Build();
 
-                    _googleApiClient.Connect();
+                    _googleApiClient.BlockingConnect();
                 }
 
                 if (!_googleApiClient.IsConnected)
@@ -107,11 +110,14 @@ namespace MilaDor.Droid
         [HandleExceptionsAlert]
         public void OnAuthCompleted(GoogleSignInResult result)
         {
+            // Taken once, so a later suspended or failed connection reports nothing for this login.
+            var onLoginComplete = _onLoginComplete;
+            _onLoginComplete = null;
             if (result.IsSuccess)
             {
                 GoogleSignInAccount acct = result.SignInAccount;
 
-                _onLoginComplete?.Invoke(new GoogleUser
+                onLoginComplete?.Invoke(new GoogleUser
                 {
                     Name = acct.DisplayName,
                     Email = acct.Email,
@@ -125,7 +131,7 @@ namespace MilaDor.Droid
             if(!string.IsNullOrEmpty(status))
                 message += Environment.NewLine + Environment.NewLine + status;
 
-            _onLoginComplete?.Invoke(null, message);
+            onLoginComplete?.Invoke(null, message);
         }
 
         public void OnConnected(Bundle connectionHint)
