@@ -132,9 +132,6 @@ namespace MilaDor.Models
                 throw new Exception($"{activeExam} purchase not found in local database. Try to restart the app to pull purchases from server.");
             }
 
-            if (localPurchase.is_saved_on_server)
-                return;
-
             localPurchase.is_saved_on_server = true;
             // Not awaited, so the flag may not be written yet when this method returns.
             MainRepository.UpdateRetryAsync(localPurchase);

@@ -49,7 +49,6 @@ namespace MilaDor.Views
 			{
 				case NetworkAccess.Internet:
                     // Message is left as it was when online, keeping the last offline text.
-                    IsConnected = true;
 					break;
 				case NetworkAccess.ConstrainedInternet:
 					Message = "Limited Internet access";

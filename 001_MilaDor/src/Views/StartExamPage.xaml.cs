@@ -38,7 +38,7 @@ namespace MilaDor.Views
 
             ViewModel.Title = $"{StorageUsers.ActiveExamStr} exam simulation";
             // Counts past local attempts of this exam, so with 3 stored attempts this shows "Attempt #4".
-            ViewModel.AttemptStr = $"Attempt #{MainRepository.LocalExamAttempts.Where(ea => ea.name == StorageUsers.ActiveExamStr).Count() + 1}";
+            ViewModel.AttemptStr = $"Attempt #{QuestionsBank.GetExamStats(e => true) + 1}";
             ViewModel.DateStr = DateTime.Now.ToString("yyyy-MM-dd") ?? "";
 
             ViewModel.SectionTitles.Clear();
