@@ -358,7 +358,7 @@ namespace MilaDor.APIClient
 			return res?.IsSuccess == true;
 		}
 
-		public bool ReivewQuestionFeedback(LearnAzureBackend.Requests.QuestionReviewModel model)
+		public bool ReviewQuestionFeedback(LearnAzureBackend.Requests.QuestionReviewModel model)
 		{
 			var res = DoBodyApiCall<MessageResponse, LearnAzureBackend.Requests.QuestionReviewModel>("feedback/reviewQuestion", model, Method.Post);
 			return res?.IsSuccess == true;

@@ -65,7 +65,7 @@ namespace MilaDor.Tests
             var (api, email) = SignUp();
             Assert.True(api.SendQuestionFeedback(new QuestionFeedbackModel { FullNumber = "1.2", ExamName = "EX-FB", Feedback = "typo", UserEmail = email }));
             Assert.False(Assert.Single(api.GetQuestionsFeedback("EX-FB").QuestionFeedbacks).IsReviewed);
-            Assert.True(api.ReivewQuestionFeedback(new QuestionReviewModel { FullNumber = "1.2", ExamName = "EX-FB", UserEmail = email, IsReviewed = true, ReviewComment = "fixed" }));
+            Assert.True(api.ReviewQuestionFeedback(new QuestionReviewModel { FullNumber = "1.2", ExamName = "EX-FB", UserEmail = email, IsReviewed = true, ReviewComment = "fixed" }));
             var reviewed = Assert.Single(api.GetQuestionsFeedback("EX-FB").QuestionFeedbacks);
             Assert.Equal((true, "fixed", "typo"), (reviewed.IsReviewed, reviewed.ReviewComment, reviewed.Feedback));
         }
