@@ -238,25 +238,22 @@ namespace MilaDor.APIClient
 		{
 			// This uses string.Normalize (Unicode form), not NormalizeEmail, so case and
 			// surrounding spaces are kept.
-			var res = DoGetApiCall<ProfileResponse>("profile/onAppLaunch", ("email", email.Normalize()));
-			return res;
+			return DoGetApiCall<ProfileResponse>("profile/onAppLaunch", ("email", email.Normalize()));
 		}
 
 		public ProfileResponse GetProfile(string email)
 		{
-			var res = DoGetApiCall<ProfileResponse>("profile", ("email", email.Normalize()));
-			return res;
+			return DoGetApiCall<ProfileResponse>("profile", ("email", email.Normalize()));
 		}
 
 		public ProfilePartResponse GetProfileByAppleUserId(string appleUserId)
 		{
-			var res = DoGetApiCall<ProfilePartResponse>("profile/byAppleUserId", ("appleUserId", appleUserId));
-			return res;
+			return DoGetApiCall<ProfilePartResponse>("profile/byAppleUserId", ("appleUserId", appleUserId));
 		}
 
 		public ProfileResponse UpdateProfile(string email, string fullName, DeviceInfoModel device, LocationInfoModel location)
 		{
-			var res = DoBodyApiCall<ProfileResponse, UpdateProfileModel>("profile", new UpdateProfileModel()
+			return DoBodyApiCall<ProfileResponse, UpdateProfileModel>("profile", new UpdateProfileModel()
 			{
 				Email = email,
 				FullName = fullName,
@@ -269,7 +266,6 @@ namespace MilaDor.APIClient
 				OsVersion = device?.OsVersion,
 				DeviceIdiom = device?.DeviceIdiom
 			}, Method.Put);
-			return res;
 		}
 
 		public bool SendPassword(string email)
@@ -316,10 +312,9 @@ namespace MilaDor.APIClient
 
 		public LibraryResponse GetLibrary(string examName, string version = null)
 		{
-			var res = DoGetApiCall<LibraryResponse>("library/exam", 
+			return DoGetApiCall<LibraryResponse>("library/exam", 
 			                                        ("examName", examName),
 													("version", version ?? ""));
-			return res;
 		}
 
 		public bool UpdateLibrary(string examName, string version, string content, string authorEmail = null)
@@ -368,8 +363,7 @@ namespace MilaDor.APIClient
 		{
 			// GET with a string body; the exam name is concatenated into the path without URL
 			// encoding.
-			var res = DoBodyApiCall<QuestionFeedbackResponse, string>("feedback/getQuestionFeedbacks?exam=" + exam, "", Method.Get);
-			return res;
+			return DoBodyApiCall<QuestionFeedbackResponse, string>("feedback/getQuestionFeedbacks?exam=" + exam, "", Method.Get);
 		}
 	}
 }

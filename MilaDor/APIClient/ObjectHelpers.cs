@@ -16,8 +16,7 @@ namespace MilaDor.APIClient
 		public static T Clone<T>(T source)
 		{
 			var serialized = JsonConvert.SerializeObject(source);
-			var result = JsonConvert.DeserializeObject<T>(serialized);
-			return result;
+			return JsonConvert.DeserializeObject<T>(serialized);
 		}
 
 		/// <summary>
