@@ -26,18 +26,18 @@ namespace MilaDor.APIClient
 		/// </summary>
 		public static T Map<T, TU>(T target, TU source, Func<object, string, bool> pred = null) where T : class
 		{
-			var sourceProperties = target.GetType().GetProperties().ToList();
-			foreach (var sourceProperty in sourceProperties)
+			var targetProperties = target.GetType().GetProperties().ToList();
+			foreach (var targetProperty in targetProperties)
 			{
-				var destProperty = source.GetType().GetProperty(sourceProperty.Name);
+				var sourceProperty = source.GetType().GetProperty(targetProperty.Name);
 
-				if (destProperty != null)
+				if (sourceProperty != null)
 				{
-					if (sourceProperty.CanWrite)
+					if (targetProperty.CanWrite)
 					{
-						var val = destProperty.GetValue(source, null);
-						if (pred == null || pred(val, sourceProperty.Name))
-							target.GetType().GetProperty(sourceProperty.Name).SetValue(target, val, null);
+						var val = sourceProperty.GetValue(source, null);
+						if (pred == null || pred(val, targetProperty.Name))
+							target.GetType().GetProperty(targetProperty.Name).SetValue(target, val, null);
 					}
 				}
 			}
