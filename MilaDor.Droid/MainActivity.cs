@@ -187,7 +187,7 @@ namespace MilaDor.Droid
                     var result = Auth.GoogleSignInApi.GetSignInResultFromIntent(data);
                     GoogleManagerImplementation.Instance.OnAuthCompleted(result);
                 }
-                else if (requestCode == 9001)
+                else if (requestCode == GoogleManagerImplementation.RC_SIGN_IN)
                 {
                     var task = GoogleSignIn.GetSignedInAccountFromIntent(data);
                     if (task.IsSuccessful)
