@@ -42,11 +42,10 @@ namespace MilaDor.Droid
                 // only the current tags.
                 AppConstants.SubscriptionTags.Clear();
                 AppConstants.FillNotificationSubscriptionTags((s) => Logger.Log(s));
-                var t = Hub.Register(token, AppConstants.SubscriptionTags.ToArray()); //token - device id from onNewToken
-                var t2 = t.PNSHandle;
+                var registration = Hub.Register(token, AppConstants.SubscriptionTags.ToArray()); //token - device id from onNewToken
                 // The template registration reuses the PNS handle returned by the native
                 // registration and carries the same tags.
-                var t3 = Hub.RegisterTemplate(t2, "defaultTemplate", AppConstants.FCMTemplateBody, AppConstants.SubscriptionTags.ToArray());
+                Hub.RegisterTemplate(registration.PNSHandle, "defaultTemplate", AppConstants.FCMTemplateBody, AppConstants.SubscriptionTags.ToArray());
 
                 StorageNotifications.SavePushNotificationsUserSegmentToDB(userSegment: null, token: token);
 
