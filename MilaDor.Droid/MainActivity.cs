@@ -75,14 +75,12 @@ namespace MilaDor.Droid
                 country = System.Threading.Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName;
             }
 
-            var resp = new Services.PlatformDelegates.Locale
+            return new Services.PlatformDelegates.Locale
             {
                 Country = country?.Trim(),
                 CountryCode = country?.Trim(),
                 Language = Java.Util.Locale.Default.DisplayLanguage
             };
-
-            return resp;
         }
 
         public static System.Globalization.CultureInfo GetCurrentCultureInfo()
