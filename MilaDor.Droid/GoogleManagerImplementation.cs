@@ -153,7 +153,7 @@ namespace MilaDor.Droid
         /// Alternative flow using GoogleSignInClient and request code RC_SIGN_IN; it does not set
         /// _onLoginComplete.
         /// </summary>
-        public void LoginWithGoogle2(Action<GoogleUser, string> onLoginComplete)
+        public void LoginWithGoogleSignInClient(Action<GoogleUser, string> onLoginComplete)
         {
             var gso = new GoogleSignInOptions.Builder(GoogleSignInOptions.DefaultSignIn)
                 .RequestEmail()
