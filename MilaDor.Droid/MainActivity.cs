@@ -274,9 +274,9 @@ namespace MilaDor.Droid
 
                 CreateNotificationChannel();
             }
-            catch (Exception push)
+            catch (Exception ex)
             {
-                Logger.Error("PrepareForNotifications: NOTIFICATIONS ERROR: ", push);
+                Logger.Error("PrepareForNotifications: NOTIFICATIONS ERROR: ", ex);
             }
         }
 
