@@ -7,9 +7,9 @@ using Xamarin.Forms.Xaml;
 namespace MilaDor.Views.Startup
 {
     [XamlCompilation (XamlCompilationOptions.Compile)]
-    public partial class Page1 : ContentPage
+    public partial class NotificationTestPage : ContentPage
     {
-        public Page1 ()
+        public NotificationTestPage ()
         {
             InitializeComponent ();
         }
