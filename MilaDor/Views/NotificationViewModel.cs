@@ -421,30 +421,30 @@ namespace MilaDor.Views
         /// </summary>
         async void OnNotificationTapped(object obj)
         {
-            var notificaiton = obj as NotificationItem;
-            if(notificaiton == null)
+            var notification = obj as NotificationItem;
+            if(notification == null)
             {
                 return;
             }
 
-            notificaiton.IsNew = false;
+            notification.IsNew = false;
 
             //mark the message as read in the DB
             try
             {
                 // Items made in memory, such as the sample ones, have no store row, so only the
                 // in-memory flag changes for them.
-                if (notificaiton.LocalNotification != null)
+                if (notification.LocalNotification != null)
                 {
-                    notificaiton.LocalNotification.is_new = false;
-                    MainRepository._DB.Update(notificaiton.LocalNotification);
+                    notification.LocalNotification.is_new = false;
+                    MainRepository._DB.Update(notification.LocalNotification);
                 }
 
                 // Property changes and hiding the list are sent to the main thread because this
                 // runs after an await and may touch bindings.
                 await Device.InvokeOnMainThreadAsync(() =>
                 {
-                    RaiseNotificationsOnPropertyChanged(notificaiton);
+                    RaiseNotificationsOnPropertyChanged(notification);
                     IsNotificationsVisible = false;
                 });
             }
@@ -461,9 +461,9 @@ namespace MilaDor.Views
                     // Only strings that contain a scheme separator are opened, so plain text or
                     // empty Urls are skipped. The launch task is not awaited, so a failure after
                     // it starts does not reach this catch.
-                    if (!string.IsNullOrWhiteSpace(notificaiton.Url) && notificaiton.Url.Contains("://"))
+                    if (!string.IsNullOrWhiteSpace(notification.Url) && notification.Url.Contains("://"))
                     {
-                        Launcher.TryOpenAsync(notificaiton.Url);
+                        Launcher.TryOpenAsync(notification.Url);
                     }
                 }
                 catch
@@ -474,8 +474,8 @@ namespace MilaDor.Views
         }
 
         #region WORKAROUND
-        int _randomNotificaitonCounter;
-        public void AddRandomNotificaiton()
+        int _randomNotificationCounter;
+        public void AddRandomNotification()
         {
             // These sample arrays are matched by index, so each must keep exactly six entries in
             // the same order.
@@ -512,20 +512,20 @@ namespace MilaDor.Views
 
             // Wraps after the sixth sample, so repeated calls cycle through the six types in
             // order. The index must stay below the length of the arrays, which is six.
-            if(_randomNotificaitonCounter == 6)
+            if(_randomNotificationCounter == 6)
             {
-                _randomNotificaitonCounter = 0;
+                _randomNotificationCounter = 0;
             }
 
             var n = new NotificationItem
             {
-                Type = types[_randomNotificaitonCounter],
-                Text = texts[_randomNotificaitonCounter],
-                PublishedDate = dates[_randomNotificaitonCounter],
-                Url = urls[_randomNotificaitonCounter],
+                Type = types[_randomNotificationCounter],
+                Text = texts[_randomNotificationCounter],
+                PublishedDate = dates[_randomNotificationCounter],
+                Url = urls[_randomNotificationCounter],
                 IsNew = true
             };
-            _randomNotificaitonCounter++;
+            _randomNotificationCounter++;
 
 
             AddNotification(n);
