@@ -29,17 +29,17 @@ namespace MilaDor.Views
             _instance = this;
         }
 
-        public static async Task<bool> InitPage(Category cateogry, bool isCheckCorrectAnswer)
+        public static async Task<bool> InitPage(Category category, bool isCheckCorrectAnswer)
         {
             try
             {
-                ViewModel.Title = cateogry.Title;
-                ViewModel.Category = cateogry;
+                ViewModel.Title = category.Title;
+                ViewModel.Category = category;
                 ViewModel.IsCheckCorrectAnswer = isCheckCorrectAnswer;
                 ViewModel.IsShowCheckAnswerButton = isCheckCorrectAnswer;
                 // A failure while building the test is reported and returns false, and Start is
                 // then skipped.
-                ViewModel.Test = LearnStorage.CreateTest(cateogry);
+                ViewModel.Test = LearnStorage.CreateTest(category);
             }
             catch (Exception e)
             {

@@ -104,7 +104,7 @@ namespace MilaDor.Views
         {
             try
             {
-                if (await QuestionsPage.InitPage(cateogry: ViewModel.CategoryModel, isCheckCorrectAnswer: ViewModel.IsCheckCorrectAnswer))
+                if (await QuestionsPage.InitPage(category: ViewModel.CategoryModel, isCheckCorrectAnswer: ViewModel.IsCheckCorrectAnswer))
                     AppShell.Goto<QuestionsPage>("//main");
             }
             catch (Exception)
