@@ -15,9 +15,9 @@ namespace MilaDor.Views
 		/// Call when test ends instead of normal message which said you've completed quiz if test is passed already!
 		/// </summary>
         /// <param name="test"></param>
-        /// <param name="correstAnswers"></param>
+        /// <param name="correctAnswers"></param>
 		/// <param name="isTestPassed">If passed. If not passed then nothing changed here</param>
-		public static void Show(int correstAnswers, TestModel test, bool isTestPassed)
+		public static void Show(int correctAnswers, TestModel test, bool isTestPassed)
         {
 	        _activePopup = new PopupQuizEnd()
 	        {
@@ -25,7 +25,7 @@ namespace MilaDor.Views
 	        };
 	        _activePopup._viewModel = new PopupQuizEndViewModel()
 	        {
-		        CorrectAnswers = correstAnswers,
+		        CorrectAnswers = correctAnswers,
 		        TotalQuestions = test.TotalQuestions,
 		        Date = Utils.GetReadbleDate(DateTime.Now),
 		        IsTestPassed = isTestPassed,
