@@ -126,22 +126,22 @@ namespace MilaDor.Views {
 		private async void Exam_Tapped(object sender, EventArgs args)
 		{
 			try {
-				var tappedBindingConext = (sender as BindableObject)?.BindingContext as ChooseExamViewModel.Exam;
+				var tappedBindingContext = (sender as BindableObject)?.BindingContext as ChooseExamViewModel.Exam;
 
 				// Coming-soon exams are never selectable; tapping one shows a release notice or
 				// the purchase popup instead.
-				if (tappedBindingConext.IsComingSoon) {
+				if (tappedBindingContext.IsComingSoon) {
 					if (PremiumAccess.IsBoughtAllExams()) {
-						await App.AlertAsync($"You will have access to {tappedBindingConext.CodeName} exam once it will be released." +
+						await App.AlertAsync($"You will have access to {tappedBindingContext.CodeName} exam once it will be released." +
 						                     "\nPlease wait.", "Congratulations!", "OK");
 					} else {
 						await BuyExamPopup.Show(PremiumFeature.Profile, false, true);
 					}
 				} else {
 					foreach (var exam in ViewModel.Exams) {
-						if (ReferenceEquals(exam, tappedBindingConext)) {
+						if (ReferenceEquals(exam, tappedBindingContext)) {
 
-							if (!tappedBindingConext.IsComingSoon) {
+							if (!tappedBindingContext.IsComingSoon) {
 								// Tapping the selected exam again clears it, so no exam may be
 								// selected and Continue is disabled again.
 								exam.IsSelected = !exam.IsSelected;
