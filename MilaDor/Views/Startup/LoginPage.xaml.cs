@@ -25,7 +25,7 @@ namespace MilaDor.Views.Startup {
         }
 
         public class LoginViewModel : ViewModelBase {
-            public string OtheAppName => App.IsAWS ? "Learn Azure" : "Learn AWS";
+            public string OtherAppName => App.IsAWS ? "Learn Azure" : "Learn AWS";
         }
 
         protected override void OnAppearing() {

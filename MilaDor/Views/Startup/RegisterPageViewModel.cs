@@ -51,7 +51,7 @@ namespace MilaDor.Views.Startup
         /// Names the other edition's app: when App.IsAWS is false the AWS app is offered, otherwise
         /// the Azure one. No change event is raised, so it is read once per binding.
         /// </summary>
-        public string OtheAppName
+        public string OtherAppName
         {
             get
             {
