@@ -56,12 +56,12 @@ namespace MilaDor.Views.Startup
                 var email = ViewModel.Email.ToLower().Trim();
                 var password = ViewModel.Password;
                 var fullName = ViewModel.FullName.Trim();
-                var error = await ApiService.Register(email, password, fullName);
+                var token = await ApiService.Register(email, password, fullName);
                 // A non-empty result from Register counts as success and is stored in the profile;
                 // an empty one sends the user back to the first step.
-                if (!string.IsNullOrEmpty(error))
+                if (!string.IsNullOrEmpty(token))
                 {
-                    StorageUsers.UpdateProfile(email, password, error, fullName, true);
+                    StorageUsers.UpdateProfile(email, password, token, fullName, true);
                     AC.TrackRegister(email, fullName);
                     AC.SetUserId(email);
                     await MilaDor.Services.ApiService.OnAppLaunch(true);
