@@ -76,29 +76,29 @@ namespace MilaDor.Views
             }
         }
 
-        private ObservableCollection<SectionTitle> _leftSectionTitles = new ObservableCollection<SectionTitle>();
+        private ObservableCollection<SectionTitle> _sectionTitles = new ObservableCollection<SectionTitle>();
         public ObservableCollection<SectionTitle> SectionTitles
         {
-            get => _leftSectionTitles;
+            get => _sectionTitles;
             set
             {
                 // Equals on a collection compares references. Assigning a new collection notifies
                 // even if its items are the same, while adding or removing items relies on the
                 // collection's own change events.
-                if (Equals(_leftSectionTitles, value)) return;
-                _leftSectionTitles = value;
+                if (Equals(_sectionTitles, value)) return;
+                _sectionTitles = value;
                 OnPropertyChanged(nameof(SectionTitles));
             }
         }
 
-        private ObservableCollection<GeneralCondition> _leftGeneralConditions = new ObservableCollection<GeneralCondition>();
+        private ObservableCollection<GeneralCondition> _generalConditions = new ObservableCollection<GeneralCondition>();
         public ObservableCollection<GeneralCondition> GeneralConditions
         {
-            get => _leftGeneralConditions;
+            get => _generalConditions;
             set
             {
-                if (Equals(_leftGeneralConditions, value)) return;
-                _leftGeneralConditions = value;
+                if (Equals(_generalConditions, value)) return;
+                _generalConditions = value;
                 OnPropertyChanged(nameof(GeneralConditions));
             }
         }
