@@ -26,11 +26,11 @@ namespace MilaDor.Views
         [HandleExceptionsAlert]
         public static void InitView()
         {
-            OnUiThread();
+            LoadVideos();
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static void OnUiThread()
+        static void LoadVideos()
         {
             // Bound properties change on the main thread, so InitView can be called from a
             // background load.
