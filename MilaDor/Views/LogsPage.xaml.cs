@@ -53,7 +53,7 @@ namespace MilaDor.Views
             _editor.Text = "";
         }
 
-        private void SendLogsButton_Clicked(object p1, object p2)
+        private void SendLogsButton_Clicked(object sender, object e)
         {
             AC.SendErrorLogs();
             App.Alert("Logs successfully sent and available in AppCenter");
