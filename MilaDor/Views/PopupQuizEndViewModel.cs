@@ -99,7 +99,7 @@ namespace MilaDor.Views
 		public string PercentsCompleted
 		{
 			// The int cast truncates, so 2 of 3 shows "(66%)".
-			get => $"({(int)(((double)CorrectAnswers / (double)TotalQuestions) * 100)}%)";
+			get => $"({(int)(((double)CorrectAnswers / TotalQuestions) * 100)}%)";
 			set
 			{
 				if(PercentsCompleted == value)

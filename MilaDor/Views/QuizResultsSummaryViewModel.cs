@@ -68,7 +68,7 @@ namespace MilaDor.Views
         /// The percentage is truncated, not rounded: 2 of 3 gives 66. Zero questions gives 0
         /// instead of dividing by zero.
         /// </summary>
-        public int CorrectPercents => TotalQuestions == 0 ? 0 : (int)((float)CorrectAnswers / (float)TotalQuestions * 100f);
+        public int CorrectPercents => TotalQuestions == 0 ? 0 : (int)((float)CorrectAnswers / TotalQuestions * 100f);
         public string CorrectPercentsString => $"({CorrectPercents}%)";
 
         Color buttonColor;
