@@ -98,9 +98,7 @@ namespace MilaDor.Views
                 return;
             }
 
-            var userAnswerLabel = (sender as View).BindingContext as QuestionsPageViewModel.QuizAnswer;
-
-            ViewModel.OnAnswerSelected(userAnswerLabel);
+            ViewModel.OnAnswerSelected((sender as View).BindingContext as QuestionsPageViewModel.QuizAnswer);
         }
 
         [HandleExceptionsAlert(true)]

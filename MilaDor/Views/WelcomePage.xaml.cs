@@ -151,8 +151,7 @@ namespace MilaDor.Views
                 await App.ErrorAsync(errorMsg);
                 return errorMsg;
             }
-            var error = await DoLoginWithProvider(user.Email, user.Name, user.Picture, null, "google");
-            return error;
+            return await DoLoginWithProvider(user.Email, user.Name, user.Picture, null, "google");
         }
 
         /// <summary>
