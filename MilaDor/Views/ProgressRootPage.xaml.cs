@@ -61,25 +61,20 @@ namespace MilaDor.Views
             ViewModel.IsOverallTabActive = isOverall;
             ViewModel.IsSectionsTabActive = !isOverall;
 
-            // Despite the names, _buttonOverall is always the "active" local and _buttonPerSection
-            // the "inactive" one; the branch below decides which one gets the filled style.
-            var activeButton = _buttonOverall;
-            var inactiveButton = _buttonPerSection;
-            
             // Selected tab is filled with the main color and white text, the other is white with
             // main-color text.
             if (!isOverall) {
-                inactiveButton.BackgroundColor = inactiveButton.BorderColor = Theme.MainColor;
-                inactiveButton.TextColor = Color.White;
+                _buttonPerSection.BackgroundColor = _buttonPerSection.BorderColor = Theme.MainColor;
+                _buttonPerSection.TextColor = Color.White;
 
-                activeButton.BackgroundColor = activeButton.BorderColor = Color.White;
-                activeButton.TextColor = Theme.MainColor;
+                _buttonOverall.BackgroundColor = _buttonOverall.BorderColor = Color.White;
+                _buttonOverall.TextColor = Theme.MainColor;
             } else {
-                activeButton.BackgroundColor = activeButton.BorderColor = Theme.MainColor;
-                activeButton.TextColor = Color.White;
+                _buttonOverall.BackgroundColor = _buttonOverall.BorderColor = Theme.MainColor;
+                _buttonOverall.TextColor = Color.White;
 
-                inactiveButton.BackgroundColor = inactiveButton.BorderColor = Color.White;
-                inactiveButton.TextColor = Theme.MainColor;
+                _buttonPerSection.BackgroundColor = _buttonPerSection.BorderColor = Color.White;
+                _buttonPerSection.TextColor = Theme.MainColor;
             }
         }
 
