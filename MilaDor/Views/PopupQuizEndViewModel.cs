@@ -64,7 +64,7 @@ namespace MilaDor.Views
 		/// The pass mark is 75% rounded by decimal Math.Round, which rounds halves to even. So 10
 		/// questions need 8, but 6 questions need only 4 (4.5 rounds down).
 		/// </summary>
-		public bool IsPassed => CorrectAnswers >= Math.Round(TotalQuestions * 0.75M);
+		public bool IsPassed => CorrectAnswers >= Math.Round(TotalQuestions * Models.TestResult.PassPercent);
 		public bool IsNotPassed => !IsPassed;
 
 		public string Date

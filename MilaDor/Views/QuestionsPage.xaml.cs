@@ -143,7 +143,7 @@ namespace MilaDor.Views
                 // Pass mark is 75% of the question count, rounded half to even by decimal
                 // Math.Round: 10 questions need Math.Round(7.5m) = 8 correct, 6 questions need
                 // Math.Round(4.5m) = 4.
-                var isTestPassed = ViewModel.Test.CorrectAnswers >= Math.Round(ViewModel.Test.TotalQuestions * 0.75m);
+                var isTestPassed = ViewModel.Test.CorrectAnswers >= Math.Round(ViewModel.Test.TotalQuestions * TestResult.PassPercent);
 
                 // The flag is only ever raised here, so a later lower score never clears a
                 // category that was already passed.

@@ -62,7 +62,7 @@ namespace MilaDor.Views
         /// halves to even: 10 questions need 8 (7.5 rounds up), but 6 need only 4 (4.5 rounds
         /// down). With no questions the mark is 0, so the test counts as passed.
         /// </summary>
-        public bool IsQuizPassed => CorrectAnswers >= Math.Round(TotalQuestions * 0.75M);
+        public bool IsQuizPassed => CorrectAnswers >= Math.Round(TotalQuestions * TestResult.PassPercent);
         public string PassedFirstSentence => IsQuizPassed ? "You passed this test and scored " : "You failed this test and scored ";
         /// <summary>
         /// The percentage is truncated, not rounded: 2 of 3 gives 66. Zero questions gives 0

@@ -41,7 +41,7 @@ namespace MilaDor.Views
 
             // Pass mark is 75% of the quiz size, rounded in decimal with banker's rounding: 20
             // questions gives 15, 10 gives 8 (7.5 rounds to even), 2 gives 2 (1.5 rounds to even).
-            ViewModel.PassScoreStr = string.Format($"{Math.Round(category.QuizQuestionsNumber * 0.75M)}");
+            ViewModel.PassScoreStr = string.Format($"{Math.Round(category.QuizQuestionsNumber * TestResult.PassPercent)}");
             ViewModel.CategoryModel = category;
 
             // A missing setting is stored as false first, so the toggle starts off and later reads
