@@ -66,7 +66,7 @@ namespace MilaDor.Views.Startup {
         }
 
         /// <summary>
-        /// Returns false when input fails validation or the server returns no user id. Exceptions
+        /// Returns false when input fails validation or the server returns no token. Exceptions
         /// are caught, logged and shown as an alert, so callers only ever see true or false.
         /// </summary>
         public static async Task<bool> LoginUser(string email, string password, Page page, bool checkSubscription = true) {
@@ -89,15 +89,15 @@ namespace MilaDor.Views.Startup {
                     }
                 }
 
-                var userId = await ApiService.Login(email, password);
-                if (string.IsNullOrWhiteSpace(userId)) {
+                var token = await ApiService.Login(email, password);
+                if (string.IsNullOrWhiteSpace(token)) {
                     return false;
                 }
 
                 // The profile is saved before analytics and OnAppLaunch run. A failure in those
                 // later steps still leaves the user stored as logged in, but the page switch below
                 // is skipped.
-                StorageUsers.UpdateProfile(email: email, password: password, token: userId, isLoggedIn: true);
+                StorageUsers.UpdateProfile(email: email, password: password, token: token, isLoggedIn: true);
                 AC.SetUserId(email);
                 AC.TrackLogin(email);
                 await ApiService.OnAppLaunch(true);
