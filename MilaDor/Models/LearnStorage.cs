@@ -439,13 +439,13 @@ namespace MilaDor.Models
             return result;
         }
 
-        public static TestModel CreateTest(Category cateogry)
+        public static TestModel CreateTest(Category category)
         {
             var isPremium = PremiumAccess.HasPremiumAccess();
             var testQuestions = new List<TestQuestion>();
             var result = new TestModel
             {
-                Cateogry = cateogry,
+                Category = category,
                 Questions = testQuestions,
                 LastPassDate = DateTime.Now
             };
@@ -453,7 +453,7 @@ namespace MilaDor.Models
 
             var isUserDoingRepeatitiveTest = false;
 
-            foreach (var topic in cateogry.Topics)
+            foreach (var topic in category.Topics)
             {
                 var topicQuestion = GetTopicQuestion(topic, isPremium);
 
@@ -466,7 +466,7 @@ namespace MilaDor.Models
 
             if (result.Questions.Count <= 3)
             {
-                AddMoreQuestions(cateogry, result);
+                AddMoreQuestions(category, result);
             }
 
             if (isPremium && isUserDoingRepeatitiveTest)

@@ -6,12 +6,12 @@ namespace MilaDor.Models
 {
     public class TestModel : ViewModels.ViewModelBase
     {
-        public Category Cateogry
+        public Category Category
         {
-            get { return _tegegory; }
-            set { if (Equals(_tegegory, value)) return; _tegegory = value; OnPropertyChanged(); }
+            get { return _category; }
+            set { if (Equals(_category, value)) return; _category = value; OnPropertyChanged(); }
         }
-        private Category _tegegory = new();
+        private Category _category = new();
 
         public List<TestQuestion> Questions
         {

@@ -86,7 +86,7 @@ namespace MilaDor.Views
         {
 	        await Close();
 	        // _test stays set on this instance after Close clears the static reference.
-	        StartTestPage.InitPage(_test.Cateogry);
+	        StartTestPage.InitPage(_test.Category);
 	        AppShell.Goto<StartTestPage>("//main");
         }
     }
