@@ -15,12 +15,12 @@ namespace MilaDor.Models
 
         public List<TestQuestion> Questions
         {
-            get { return _materials; }
+            get { return _questions; }
             // Raises change notifications for the derived counts as well, because they are
             // computed from this list.
-            set { if (Equals(_materials, value)) return; _materials = value; OnPropertyChanged(nameof(TotalQuestions)); OnPropertyChanged(nameof(CorrectAnswers)); OnPropertyChanged(nameof(Questions)); }
+            set { if (Equals(_questions, value)) return; _questions = value; OnPropertyChanged(nameof(TotalQuestions)); OnPropertyChanged(nameof(CorrectAnswers)); OnPropertyChanged(nameof(Questions)); }
         }
-        private List<TestQuestion> _materials = new();
+        private List<TestQuestion> _questions = new();
 
         public int TotalQuestions => Questions.Count;
         /// <summary>
