@@ -52,7 +52,7 @@ namespace MilaDor.Models
         /// </summary>
         public const decimal PassPercent = .75M;
 
-        public int QuizzCorerctAnswers { get; set; }
+        public int QuizCorrectAnswers { get; set; }
 
         public TestModel Test { get; set; } = new TestModel();
 
