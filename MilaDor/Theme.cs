@@ -24,7 +24,7 @@ namespace MilaDor
         public static readonly Color DP900Color = Color.FromHex("#BD8031");
         public static readonly Color SC900Color = Color.FromHex("#0C593E");
         public static readonly Color DP203Color = Color.FromHex("#CFA82B");
-        public static readonly Color AI102 = AI900Color;
+        public static readonly Color AI102Color = AI900Color;
 
         /// AWS
         public static readonly Color CLFColor = Color.FromHex("#272F3D");
