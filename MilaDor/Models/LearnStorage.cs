@@ -179,7 +179,7 @@ namespace MilaDor.Models
                 .Where(pi => pi.exam == exam).ToList();
             foreach (var item in items)
             {
-                if (item.type == 1)
+                if (item.type == DbProgressTypeArticle)
                 {
                     var topic = Topics.FirstOrDefault(pl => pl.Id == item.content_id);
 
@@ -187,7 +187,7 @@ namespace MilaDor.Models
                         topic.IsRead = true;
                 }
 
-                if (item.type == 2)
+                if (item.type == DbProgressTypeVideo)
                 {
                     var video = Videos.FirstOrDefault(pl => pl.Id == item.content_id);
 
@@ -195,7 +195,7 @@ namespace MilaDor.Models
                         video.IsWatched = true;
                 }
 
-                if (item.type == 3)
+                if (item.type == DbProgressTypePracticeLab)
                 {
                     var lab = PracticeLabs.FirstOrDefault(pl => pl.Id == item.content_id);
 
@@ -208,11 +208,11 @@ namespace MilaDor.Models
         [HandleExceptionsAlert]
         internal static void UpdateProgress(ContentBase content)
         {
-            var type = 1;
+            var type = DbProgressTypeArticle;
             if (content is Video)
-                type = 2;
+                type = DbProgressTypeVideo;
             if (content is PracticeLab)
-                type = 3;
+                type = DbProgressTypePracticeLab;
             var exam = StorageUsers.ActiveExamStr;
             var progressItem = MainRepository.LocalProgressItems.FirstOrDefault(i => i.exam == exam && i.type == type && i.content_id == content.Id);
 
