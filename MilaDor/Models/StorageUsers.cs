@@ -35,27 +35,27 @@ namespace MilaDor.Models
         {
             get
             {
-                if (ActiveExam == 1900)
+                if (ActiveExam == ExamModel.AI900)
                     return "AI-900";
-                if (ActiveExam == 1902)
+                if (ActiveExam == ExamModel.AI102)
                     return "AI-102";
-                if (ActiveExam == 2900)
+                if (ActiveExam == ExamModel.DP900)
                     return "DP-900";
-                if (ActiveExam == 2203)
+                if (ActiveExam == ExamModel.DP203)
                     return "DP-203";
-                if (ActiveExam == 3900)
+                if (ActiveExam == ExamModel.SC900)
                     return "SC-900";
-                if (ActiveExam == 10000)
+                if (ActiveExam == ExamModel.CLFC02)
                     return "CLF-C02";
-                if (ActiveExam == 20000)
+                if (ActiveExam == ExamModel.DVAC02)
                     return "DVA-C02";
-                if (ActiveExam == 30000)
+                if (ActiveExam == ExamModel.SAAC03)
                     return "SAA-C03";
-                if (ActiveExam == 60000)
+                if (ActiveExam == ExamModel.SOAC02)
                     return "SOA-C02";
-                if (ActiveExam == 50000)
+                if (ActiveExam == ExamModel.DOPC02)
                     return "DOP-C02";
-                if (ActiveExam == 40000)
+                if (ActiveExam == ExamModel.SAPC02)
                     return "SAP-C02";
                 if (ActiveExam == 0)
                     return "<not available>";
@@ -98,27 +98,27 @@ namespace MilaDor.Models
             if (examTitle.Contains("AZ-"))
                 Me.active_exam = int.Parse(examTitle.Replace("AZ-", ""));
             else if (examTitle == "AI-900")
-                Me.active_exam = 1900;
+                Me.active_exam = ExamModel.AI900;
             else if (examTitle == "AI-102")
-                Me.active_exam = 1902;
+                Me.active_exam = ExamModel.AI102;
             else if (examTitle == "DP-900")
-                Me.active_exam = 2900;
+                Me.active_exam = ExamModel.DP900;
             else if (examTitle == "DP-203")
-                Me.active_exam = 2203;
+                Me.active_exam = ExamModel.DP203;
             else if (examTitle == "SC-900")
-                Me.active_exam = 3900;
+                Me.active_exam = ExamModel.SC900;
             else if (examTitle == "CLF-C02")
-                Me.active_exam = 10000;
+                Me.active_exam = ExamModel.CLFC02;
             else if (examTitle == "DVA-C02")
-                Me.active_exam = 20000;
+                Me.active_exam = ExamModel.DVAC02;
             else if (examTitle == "SAA-C03")
-                Me.active_exam = 30000;
+                Me.active_exam = ExamModel.SAAC03;
             else if (examTitle == "SAP-C02")
-                Me.active_exam = 40000;
+                Me.active_exam = ExamModel.SAPC02;
             else if (examTitle == "DOP-C02")
-                Me.active_exam = 50000;
+                Me.active_exam = ExamModel.DOPC02;
             else if (examTitle == "SOA-C02")
-                Me.active_exam = 60000;
+                Me.active_exam = ExamModel.SOAC02;
             else
                 throw new ArgumentException($"{examTitle} - unknown exam title");
             // Reached only after a valid code was assigned, so a failed lookup never persists a
@@ -139,7 +139,7 @@ namespace MilaDor.Models
             {
                 switch (examCode)
                 {
-                    case 900:
+                    case ExamModel.AZ900:
                         if (!Me.az900_user_passed_tests.HasValue)
                         {
                             Me.az900_user_passed_tests = MainRepository.LocalTestsPassed.Count(e => e.exam_number == examCode);
@@ -147,21 +147,21 @@ namespace MilaDor.Models
                         }
                         // HasValue was just ensured above, so Value cannot throw here.
                         return Me.az900_user_passed_tests!.Value;
-                    case 104:
+                    case ExamModel.AZ104:
                         if (!Me.az104_user_passed_tests.HasValue)
                         {
                             Me.az104_user_passed_tests = MainRepository.LocalTestsPassed.Count(e => e.exam_number == examCode);
                             MainRepository._DB.Update(Me);
                         }
                         return Me.az104_user_passed_tests!.Value;
-                    case 204:
+                    case ExamModel.AZ204:
                         if (!Me.az204_user_passed_tests.HasValue)
                         {
                             Me.az204_user_passed_tests = MainRepository.LocalTestsPassed.Count(e => e.exam_number == examCode);
                             MainRepository._DB.Update(Me);
                         }
                         return Me.az204_user_passed_tests!.Value;
-                    case 400:
+                    case ExamModel.AZ400:
                         if (!Me.az400_user_passed_tests.HasValue)
                         {
                             Me.az400_user_passed_tests = MainRepository.LocalTestsPassed.Count(e => e.exam_number == examCode);
