@@ -1,3 +1,4 @@
+using MilaDor.Models;
 using MilaDor.Services;
 using MilaDor.ViewModels;
 using MilaDor.Views;
@@ -164,45 +165,45 @@ namespace MilaDor
         {
             // 10000 is not listed here and falls to the default. For AWS that gives CLFColor,
             // which matches the test_bg_400 images UpdateControls picks for 10000.
-            if (examCode == 400)
+            if (examCode == ExamModel.AZ400)
             {
                 SwitchThemeTo400();
             }
-            else if (examCode == 204 ||
-                examCode == 20000)
+            else if (examCode == ExamModel.AZ204 ||
+                examCode == ExamModel.DVAC02)
             {
                 SwitchThemeTo204();
             }
-            else if (examCode == 104 ||
-                examCode == 30000)
+            else if (examCode == ExamModel.AZ104 ||
+                examCode == ExamModel.SAAC03)
             {
                 SwitchThemeTo104();
             }
-            else if (examCode == 305 ||
-                examCode == 40000)
+            else if (examCode == ExamModel.AZ305 ||
+                examCode == ExamModel.SAPC02)
             {
                 SwitchThemeTo305();
             }
-            else if (examCode == 500 ||
-                examCode == 50000)
+            else if (examCode == ExamModel.AZ500 ||
+                examCode == ExamModel.DOPC02)
             {
                 SwitchThemeTo500();
             }
-            else if (examCode == 1900 ||
-                examCode == 1902 ||
-                examCode == 60000)
+            else if (examCode == ExamModel.AI900 ||
+                examCode == ExamModel.AI102 ||
+                examCode == ExamModel.SOAC02)
             {
                 SwitchThemeToAI900();
             }
-            else if (examCode == 2900)
+            else if (examCode == ExamModel.DP900)
             {
                 SwitchThemeToDP900();
             }
-            else if (examCode == 2203)
+            else if (examCode == ExamModel.DP203)
             {
                 SwitchThemeToDP203();
             }
-            else if (examCode == 3900)
+            else if (examCode == ExamModel.SC900)
             {
                 SwitchThemeToSC900();
             }
@@ -239,13 +240,13 @@ namespace MilaDor
             // Only 204, 400, 900 and 104 have their own logo. Every other code, including the AWS
             // codes, shows logo_black. 900 never reaches a dedicated palette in SwitchTheme, but
             // it still has a logo here.
-            if (examCode == 204)
+            if (examCode == ExamModel.AZ204)
                 LearnRootPage.ViewModel.LogoImage = ExamsRootPage.ViewModel.LogoImage = "logo204";
-            else if (examCode == 400)
+            else if (examCode == ExamModel.AZ400)
                 LearnRootPage.ViewModel.LogoImage = ExamsRootPage.ViewModel.LogoImage = "logo400";
-            else if (examCode == 900)
+            else if (examCode == ExamModel.AZ900)
                 LearnRootPage.ViewModel.LogoImage = ExamsRootPage.ViewModel.LogoImage = "logo900";
-            else if (examCode == 104)
+            else if (examCode == ExamModel.AZ104)
                 LearnRootPage.ViewModel.LogoImage = ExamsRootPage.ViewModel.LogoImage = "logo104";
             else
                 LearnRootPage.ViewModel.LogoImage = ExamsRootPage.ViewModel.LogoImage = "logo_black";
@@ -289,67 +290,67 @@ namespace MilaDor
 
             QuestionPageAnswerBack = MainColor;
 
-            if (examCode == 400 || examCode == 10000)
+            if (examCode == ExamModel.AZ400 || examCode == ExamModel.CLFC02)
             {
                 StartExamPage.ViewModel.HeaderBackImage = StartTestPage.ViewModel.HeaderBackImage = "test_bg_400";
-                StartExamPage.ViewModel.BadgeImage = examCode == 400 ? "choose_az400" : "choose_clf_c01";
+                StartExamPage.ViewModel.BadgeImage = examCode == ExamModel.AZ400 ? "choose_az400" : "choose_clf_c01";
                 StartTestPage.ViewModel.BulletImage = "bullet400";
                 ExamQuestionsPage.ViewModel.NextButtonImage = QuestionsPage.ViewModel.NextButtonImage = "next_question400";
                 ExamQuestionsPage.ViewModel.PrevButtonImage = QuestionsPage.ViewModel.PrevButtonImage = "prev_question400";
             }
-            else if (examCode == 204 || examCode == 20000)
+            else if (examCode == ExamModel.AZ204 || examCode == ExamModel.DVAC02)
             {
                 StartExamPage.ViewModel.HeaderBackImage = StartTestPage.ViewModel.HeaderBackImage = "test_bg_204";
 
                 StartTestPage.ViewModel.BulletImage = "bullet204";
 
-                StartExamPage.ViewModel.BadgeImage = examCode == 204 ? "choose_az204" : "choose_dva_c02";
+                StartExamPage.ViewModel.BadgeImage = examCode == ExamModel.AZ204 ? "choose_az204" : "choose_dva_c02";
                 ExamQuestionsPage.ViewModel.NextButtonImage = QuestionsPage.ViewModel.NextButtonImage = "next_question204";
                 ExamQuestionsPage.ViewModel.PrevButtonImage = QuestionsPage.ViewModel.PrevButtonImage = "prev_question204";
             }
-            else if (examCode == 104 || examCode == 30000)
+            else if (examCode == ExamModel.AZ104 || examCode == ExamModel.SAAC03)
             {
                 StartExamPage.ViewModel.HeaderBackImage = StartTestPage.ViewModel.HeaderBackImage = "test_bg_104";
 
                 StartTestPage.ViewModel.BulletImage = "bullet104";
 
-                StartExamPage.ViewModel.BadgeImage = examCode == 104 ? "choose_az104" : "choose_saa_c03";
+                StartExamPage.ViewModel.BadgeImage = examCode == ExamModel.AZ104 ? "choose_az104" : "choose_saa_c03";
                 ExamQuestionsPage.ViewModel.NextButtonImage = QuestionsPage.ViewModel.NextButtonImage = "next_question104";
                 ExamQuestionsPage.ViewModel.PrevButtonImage = QuestionsPage.ViewModel.PrevButtonImage = "prev_question104";
             }
-            else if (examCode == 305 || examCode == 40000)
+            else if (examCode == ExamModel.AZ305 || examCode == ExamModel.SAPC02)
             {
                 StartExamPage.ViewModel.HeaderBackImage = StartTestPage.ViewModel.HeaderBackImage = "test_bg_305";
 
                 StartTestPage.ViewModel.BulletImage = "bullet305";
 
-                StartExamPage.ViewModel.BadgeImage = examCode == 305 ? "choose_az305" : "choose_sap_c02";
+                StartExamPage.ViewModel.BadgeImage = examCode == ExamModel.AZ305 ? "choose_az305" : "choose_sap_c02";
                 ExamQuestionsPage.ViewModel.NextButtonImage = QuestionsPage.ViewModel.NextButtonImage = "next_question305";
                 ExamQuestionsPage.ViewModel.PrevButtonImage = QuestionsPage.ViewModel.PrevButtonImage = "prev_question305";
             }
-            else if (examCode == 500 || examCode == 50000)
+            else if (examCode == ExamModel.AZ500 || examCode == ExamModel.DOPC02)
             {
                 StartExamPage.ViewModel.HeaderBackImage = StartTestPage.ViewModel.HeaderBackImage = "test_bg_500";
 
                 StartTestPage.ViewModel.BulletImage = "bullet500";
 
-                StartExamPage.ViewModel.BadgeImage = examCode == 500 ? "choose_az500" : "choose_dop_c02";
+                StartExamPage.ViewModel.BadgeImage = examCode == ExamModel.AZ500 ? "choose_az500" : "choose_dop_c02";
                 ExamQuestionsPage.ViewModel.NextButtonImage = QuestionsPage.ViewModel.NextButtonImage = "next_question500";
                 ExamQuestionsPage.ViewModel.PrevButtonImage = QuestionsPage.ViewModel.PrevButtonImage = "prev_question500";
             }
-            else if (examCode == 1900 ||
-                examCode == 1902 ||
-                examCode == 60000)
+            else if (examCode == ExamModel.AI900 ||
+                examCode == ExamModel.AI102 ||
+                examCode == ExamModel.SOAC02)
             {
                 StartExamPage.ViewModel.HeaderBackImage = StartTestPage.ViewModel.HeaderBackImage = "test_bg_ai900";
 
                 StartTestPage.ViewModel.BulletImage = "bullet_ai900";
 
-                StartExamPage.ViewModel.BadgeImage = examCode == 60000 ? "choose_soa_c02" : "choose_ai900";
+                StartExamPage.ViewModel.BadgeImage = examCode == ExamModel.SOAC02 ? "choose_soa_c02" : "choose_ai900";
                 ExamQuestionsPage.ViewModel.NextButtonImage = QuestionsPage.ViewModel.NextButtonImage = "next_question_ai900";
                 ExamQuestionsPage.ViewModel.PrevButtonImage = QuestionsPage.ViewModel.PrevButtonImage = "prev_question_ai900";
             }
-            else if (examCode == 2900)
+            else if (examCode == ExamModel.DP900)
             {
                 StartExamPage.ViewModel.HeaderBackImage = StartTestPage.ViewModel.HeaderBackImage = "test_bg_dp900";
 
@@ -359,7 +360,7 @@ namespace MilaDor
                 ExamQuestionsPage.ViewModel.NextButtonImage = QuestionsPage.ViewModel.NextButtonImage = "next_question_dp900";
                 ExamQuestionsPage.ViewModel.PrevButtonImage = QuestionsPage.ViewModel.PrevButtonImage = "prev_question_dp900";
             }
-            else if (examCode == 2203)
+            else if (examCode == ExamModel.DP203)
             {
                 StartExamPage.ViewModel.HeaderBackImage = StartTestPage.ViewModel.HeaderBackImage = "test_bg_dp203";
 
@@ -369,7 +370,7 @@ namespace MilaDor
                 ExamQuestionsPage.ViewModel.NextButtonImage = QuestionsPage.ViewModel.NextButtonImage = "next_question_dp203";
                 ExamQuestionsPage.ViewModel.PrevButtonImage = QuestionsPage.ViewModel.PrevButtonImage = "prev_question_dp203";
             }
-            else if (examCode == 3900)
+            else if (examCode == ExamModel.SC900)
             {
                 StartExamPage.ViewModel.HeaderBackImage = StartTestPage.ViewModel.HeaderBackImage =
                     "test_bg_sc900";
