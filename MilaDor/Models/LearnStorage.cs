@@ -279,7 +279,7 @@ namespace MilaDor.Models
             {          
                 if (passedTest.exam_number == null)
                 {
-                    if (activeExamNumber != 900)
+                    if (activeExamNumber != ExamModel.AZ900)
                         continue;
 
                     passedTest.exam_number = activeExamNumber;
