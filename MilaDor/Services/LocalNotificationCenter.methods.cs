@@ -52,8 +52,7 @@ namespace MilaDor.Services
 		/// </summary>
 		async internal Task<List<NotificationItem>> GetPendingNotificationList()
 		{
-			List<NotificationItem> notification = Pending.ToList();
-			return notification;
+			return Pending.ToList();
 		}
 
 		async internal Task<bool> RequestNotificationPermission()

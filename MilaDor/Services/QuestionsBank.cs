@@ -102,7 +102,7 @@ namespace MilaDor.Services
 
         internal static DbExamAttempt CreateExamAttemptObject(ExamModel model)
         {
-            var attempt = new DbExamAttempt
+            return new DbExamAttempt
             {
                 attempt_number = LocalExamAttempts.Where(ea => ea.name == model.Name).Count() + 1,
                 start_time = DateTime.Now,
@@ -110,7 +110,6 @@ namespace MilaDor.Services
                 duration_in_minutes = model.ExamDurationMinutes,
                 is_practice_mode = model.IsCheckAnswers
             };
-            return attempt;
         }
 
         internal static void OnStartExam(ExamModel exam)
@@ -150,11 +149,10 @@ namespace MilaDor.Services
             var examName = StorageUsers.ActiveExamStr;
             // ToList runs the filter in the database before sorting in memory; returns null when
             // no attempt passed.
-            var lastPassed = LocalExamAttempts.Where(ea => ea.name == examName && ea.is_passed)
+            return LocalExamAttempts.Where(ea => ea.name == examName && ea.is_passed)
                 .ToList()
                 .OrderByDescending(e => e.attempt_number)
                 .FirstOrDefault();
-            return lastPassed;
         }
 
         internal static int GetExamStats(Predicate<DbExamAttempt> condition)
