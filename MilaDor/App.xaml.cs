@@ -278,7 +278,7 @@ namespace MilaDor
         public static void Assert(bool condition, string message)
         {
             if (condition) return;
-            Logger.Error(message, (Exception)null);
+            Logger.Error(message, null);
             Error(message);
         }
 
