@@ -331,9 +331,7 @@ namespace MilaDor.Services
             // Maps an index in DiscountText to a Discounts.Days value by offsetting from 501, so
             // DiscountText, DiscountTitle and the Days values from 501 upward must stay in the
             // same order. Example: the third body (index 2) gives (Discounts.Days)503.
-            Discounts.Days r = (Discounts.Days)(501 + n);
-
-            return r;
+            return (Discounts.Days)(501 + n);
         }
 
         public static (string title, string body) GetDiscountNotificationText(Discounts.Days day)
