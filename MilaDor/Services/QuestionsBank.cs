@@ -228,8 +228,6 @@ namespace MilaDor.Services
                 .ToList()
                 .Select(ta => ta.question_id).ToList();
 
-            var total = _takenQuestions.Count;
-
             int psc = 0;
             foreach (var section in LearnStorage.Sections)
             {
@@ -251,8 +249,6 @@ namespace MilaDor.Services
             List<Question> allQuestions = section.Categories
                 .SelectMany(c => c.Topics)
                 .SelectMany(a => a.Questions).ToList();
-
-            var examCode = StorageUsers.ActiveExam;
 
             // Selection falls back in stages until the pool holds at least numOfQuestions: unseen,
             // then not yet answered correctly, then also those answered with a check, then any
