@@ -336,7 +336,7 @@ namespace MilaDor
             try
             {
                 Logger.Log("App.Add_iOS_NotificationPayload CALL - " + onClick);
-                MilaDor.Models.StorageNotifications.Instance.AddNotificaiton_iOS(payload, onClick);
+                MilaDor.Models.StorageNotifications.Instance.AddNotification_iOS(payload, onClick);
             }
             catch (Exception ex)
             {
@@ -357,7 +357,7 @@ namespace MilaDor
             try
             {
                 Logger.Log($"AddAndroidNotificationPayload: {message}\r\n{type}\r\n{url}");
-                MilaDor.Models.StorageNotifications.Instance.AddNotificaiton_Android(message, type, url, clicked);
+                MilaDor.Models.StorageNotifications.Instance.AddNotification_Android(message, type, url, clicked);
             }
             catch (Exception ex)
             {

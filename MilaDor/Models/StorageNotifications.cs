@@ -86,7 +86,7 @@ namespace MilaDor.Models
         }
 
 		[HandleExceptions]
-		public void AddNotificaiton_iOS(string payload, bool onclick)
+		public void AddNotification_iOS(string payload, bool onclick)
 		{
             var data = JsonConvert.DeserializeObject<Payload_iOS>(payload);
             var type = TitleToType(data.aps.alert.title);
@@ -153,7 +153,7 @@ namespace MilaDor.Models
         /// Same flow as the iOS variant, except the type arrives already split out and is passed
         /// through TitleToType like a title.
         /// </summary>
-        public void AddNotificaiton_Android(string text, string type, string url, bool clicked)
+        public void AddNotification_Android(string text, string type, string url, bool clicked)
         {
             type = this.TitleToType(type);
 
@@ -208,7 +208,7 @@ namespace MilaDor.Models
             // inserts a new row.
             data.aps.url = $"https://google.com?q={Guid.NewGuid().ToString()}";
             var payload = JsonConvert.SerializeObject(data);
-            AddNotificaiton_iOS(payload, false);
+            AddNotification_iOS(payload, false);
         }
 
 		#region Segments
